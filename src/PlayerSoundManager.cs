@@ -1,0 +1,158 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// Plays a racer's sounds from its state and movement events; the running loop follows the racer's
+/// forward speed.
+/// </summary>
+public class PlayerSoundManager : MonoBehaviour
+{
+    public AudioSettings RunningSettings;
+    public AudioSettings ThrowingSettings;
+    public AudioSettings SlidingStartSettings;
+    public AudioSettings SlidingAlongSettings;
+    public AudioSettings HitObjectSettings;
+    public AudioSettings DieSettings;
+    
+    private GameManager GM;
+
+    private int _playerNumber;
+    private PlayerBehaviour PB;
+    private PlayerMovement PM;
+
+    private float _runningPitch = 1;
+    private float _runningVolume = 1;
+
+    void Awake()
+    {
+        GM = GameManager.Instance;
+        PB = GetComponent<PlayerBehaviour>();
+        PM = GetComponent<PlayerMovement>();
+    }
+    void Start()
+    {
+        // Volume and pitch set on the running source are kept as the full-speed levels, and the
+        // loop starts muted.
+        _playerNumber = PB.PlayerNumber;
+        _runningPitch = RunningSettings.source.pitch;
+        _runningVolume = RunningSettings.source.volume;
+        RunningSettings.source.volume = 0;
+    }
+    void OnEnable()
+    {
+        // Subscribed in OnEnable, before Start has set _playerNumber, so these names use the value
+        // the field holds at that point.
+        EventManager<PlayerStates>.AddEvent("PlayerState" + _playerNumber, ChangePlayerState);
+        EventManager.AddEvent("PlayerFire" + _playerNumber, PlayerFire);
+        EventManager.AddEvent("PlayerHitObject" + _playerNumber, PlayerHitObject);
+        EventManager<GameStates>.AddEvent("GameState", ChangeGameState);
+        EventManager.AddEvent("ChangeSoundVolume", ChangeSoundVolume);
+    }
+
+    void OnDisable()
+    {
+        EventManager<PlayerStates>.RemoveEvent("PlayerState" + _playerNumber, ChangePlayerState);
+        EventManager.RemoveEvent("PlayerFire" + _playerNumber, PlayerFire);
+        EventManager.RemoveEvent("PlayerHitObject" + _playerNumber, PlayerHitObject);
+        EventManager<GameStates>.RemoveEvent("GameState", ChangeGameState);
+        EventManager.RemoveEvent("ChangeSoundVolume", ChangeSoundVolume);
+    }
+
+    void Update()
+    {
+        // Pitch and volume scale with forward speed over RunningSpeed; e.g. 30 over 20 raises both
+        // by half, and moving backward gives negative values.
+        float forwardSpeed = PM.GetForwardVelocity().z / PM.RunningSpeed;
+        RunningSettings.source.pitch = _runningPitch * forwardSpeed;
+        RunningSettings.source.volume = _runningVolume * forwardSpeed;
+    }
+
+    private void ChangePlayerState(PlayerStates state)
+    {
+        switch (PB.PlayerState)
+        {
+            case PlayerStates.Running:
+                StartCoroutine(FadeOut(RunningSettings.source, 1f));
+                break;
+            case PlayerStates.Crouching:
+                SlidingAlongSettings.source.Stop();
+                break;
+            default:
+                break;
+        }
+        switch (state)
+        {
+            case PlayerStates.Running:
+                StartCoroutine(FadeIn(RunningSettings.source, 1f, _runningVolume));
+                break;
+            case PlayerStates.Crouching:
+                Common.PlayClipAt(SlidingStartSettings, transform.position);
+                Common.PlayClipAt(SlidingAlongSettings, Vector3.zero);
+                break;
+            case PlayerStates.Dead:
+                Common.PlayClipAt(DieSettings, transform.position);
+                break;
+            default:
+                break;
+        }
+    }
+    private void PlayerFire()
+    {
+        Common.PlayClipAt(ThrowingSettings, Vector3.zero);
+    }
+    private void PlayerHitObject()
+    {
+        Common.PlayClipAt(HitObjectSettings, transform.position);
+    }
+    private void ChangeGameState(GameStates state)
+    {
+        // The old state is checked first so leaving the pause menu resumes the running loop before
+        // the new state is applied.
+        switch (GM.GameState)
+        {
+            case GameStates.PauzeMenu:
+                RunningSettings.source.UnPause();
+                break;
+            default:
+                break;
+        }
+        switch (state)
+        {
+            case GameStates.PauzeMenu:
+                RunningSettings.source.Pause();
+                break;
+            default:
+                break;
+        }
+    }
+    void ChangeSoundVolume()
+    {
+        Common.SetupAudioSource(RunningSettings);
+    }
+
+    IEnumerator FadeOut(AudioSource source, float duration)
+    {
+        float v = source.volume;
+        while (v > 0f)
+        {
+            source.volume = v;
+            yield return null;
+            v -= Time.deltaTime / duration;
+        }
+        // After fading out, the volume is set back to 1 rather than left at zero.
+        source.volume = 1f;
+    }
+    IEnumerator FadeIn(AudioSource source, float duration, float volume)
+    {
+        float v = 0f;
+        // Fade-in climbs by Time.deltaTime / duration per frame and ends by setting the exact
+        // target volume.
+        while (v <= volume)
+        {
+            source.volume = v;
+            yield return null;
+            v += Time.deltaTime / duration;
+        }
+        source.volume = volume;
+    }
+}

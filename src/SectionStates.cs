@@ -1,0 +1,6 @@
+/// <summary>
+/// Declaration order fixes the integer values, so reordering changes any stored ones.
+/// </summary>
+public enum SectionStates {
+    Current, Branch, Upcoming, Passed
+}

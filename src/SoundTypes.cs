@@ -1,0 +1,7 @@
+/// <summary>
+/// Declaration order fixes the integer values, so reordering changes any stored ones.
+/// </summary>
+public enum SoundTypes
+{
+	Music, Game, FX
+}
