@@ -44,9 +44,12 @@ public class PartScript : MonoBehaviour {
 
 	
 	void RegisterPathNodes() {
-        // Each new piece hands its spline path to the boss movement and to the camera follow.
+        // Each new piece hands its spline path to the boss movement, the camera follow and the racers.
         GM.Boss.movement.SetPathArray(WayPoints.SplinePath.GetSplines());
         GM.Cam.follow.SetPathArray(WayPoints.SplinePath.GetSplines());
+        foreach (PlayerInfo player in GM.GetPlayers())
+            if (player != null)
+                player.movement.SetPathArray(WayPoints.SplinePath.GetSplines());
     }
 	
 	public Transform[] GetNodes()

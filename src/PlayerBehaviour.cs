@@ -78,8 +78,8 @@ public class PlayerBehaviour : MonoBehaviour {
 
     void Start()
     {
-        // Registers this object as player 0; Init is what sets the real PlayerNumber.
-        GM.SetPlayer(gameObject, 0);
+        // Registers this object under its PlayerNumber, which Init has set by now.
+        GM.SetPlayer(gameObject, PlayerNumber);
         // Starts the aim at the screen centre in canvas units, since the pixel size is divided by
         // the scale factor.
         AimingPoint = GM.Cam.canvas.pixelRect.size / (2.0f * GM.Cam.canvas.scaleFactor);

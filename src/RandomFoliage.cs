@@ -52,10 +52,10 @@ public class RandomFoliage : MonoBehaviour
         _bushBorderWidth.x = _bushSquareSize.x - BushSize;
         _bushBorderWidth.y = _bushSquareSize.y - BushSize;
 
-        // Foliage grows only on instantiated copies, whose root name contains "(Clone)", so the
-        // scene template stays bare. Both prefab arrays must be non-empty even if only one kind is
-        // wanted.
-        if (Tree.Length > 0 && Bushes.Length > 0 && (transform.root.name.Contains("(Clone)")))
+        // Foliage grows only on instantiated copies, whose section name contains "(Clone)", so the
+        // scene template stays bare; a laid copy's root is the generator it is parented to. Both
+        // prefab arrays must be non-empty even if only one kind is wanted.
+        if (Tree.Length > 0 && Bushes.Length > 0 && (GetComponentInParent<PartScript>().name.Contains("(Clone)")))
         {
             if (_treeBorderWidth.x > 0 && _treeBorderWidth.y > 0 && WantTrees)
             {
