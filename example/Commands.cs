@@ -26,7 +26,9 @@ public static class Commands
 
     public static bool IsQuit(string line)
     {
-        return line != null && line.Trim().Equals("quit", StringComparison.OrdinalIgnoreCase);
+        string trimmed = (line ?? "").Trim();
+        int space = trimmed.IndexOf(' ');
+        return (space < 0 ? trimmed : trimmed.Substring(0, space)).Equals("quit", StringComparison.OrdinalIgnoreCase);
     }
 
     public static string Execute(string line)
@@ -103,17 +105,19 @@ public static class Commands
             {
                 if (t.name != name) continue;
                 Button button = t.GetComponent<Button>();
-                if (button != null)
-                {
-                    button.onClick.Invoke();
-                    return "";
-                }
                 Toggle toggle = t.GetComponent<Toggle>();
-                if (toggle != null)
+                if (button == null && toggle == null) continue;
+                try
                 {
-                    toggle.isOn = !toggle.isOn; // raises onValueChanged
-                    return "";
+                    if (button != null) button.onClick.Invoke();
+                    else toggle.isOn = !toggle.isOn; // raises onValueChanged
                 }
+                catch (Exception e)
+                {
+                    // Unity logs an exception thrown by a UI callback and carries on.
+                    return "error: '" + name + "' threw " + e.GetType().Name + ": " + e.Message;
+                }
+                return "";
             }
         }
         return "error: no active button or toggle named '" + name + "'";

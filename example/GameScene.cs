@@ -15,12 +15,13 @@ public static class GameScene
 
     public static readonly Vector3 RacerPosition = new Vector3(0f, 0.05f, 40f);
     // The boss drives during the 3 s intro at the racer's running speed (20), so it starts 60 back
-    // and ends the intro about 20 behind the racer, where SkipIntro puts it (StartingPosition).
-    public static readonly Vector3 BossPosition = new Vector3(0f, 0f, -40f);
-    public static readonly Vector3 BossStartingPosition = new Vector3(0f, 0f, 20f);
+    // and ends the intro 40 behind the racer, where SkipIntro puts it (StartingPosition): two
+    // seconds of running, so a bear trap (1 s) or an obstacle costs ground but is not death.
+    public static readonly Vector3 BossPosition = new Vector3(0f, 0f, -60f);
+    public static readonly Vector3 BossStartingPosition = new Vector3(0f, 0f, 0f);
     public static readonly Vector3 CameraPosition = new Vector3(0f, 15f, 70f);
     public const float TrackWidth = 16f;
-    public const float GroundWidth = 20f;
+    public const float GroundWidth = 40f;
 
     public static void Boot(int seed = 1)
     {
@@ -77,7 +78,7 @@ public static class GameScene
         PlayerSoundManager sound = racer.AddComponent<PlayerSoundManager>();
         Rigidbody body = racer.AddComponent<Rigidbody>();
         body.mass = 200f;
-        body.drag = 1f;
+        body.drag = 2f;
         body.constraints = RigidbodyConstraints.FreezeRotation;
         CapsuleCollider capsule = racer.AddComponent<CapsuleCollider>();
         capsule.height = 2f;
@@ -101,7 +102,6 @@ public static class GameScene
         movement.GhostShader = Shader.Find("Ghost");
 
         AudioSource running = Source(racer, Clip("racer_run_loop", 1f), true);
-        running.Play(); // "Play On Awake"
         sound.RunningSettings = Sound(SoundTypes.FX, running);
         sound.ThrowingSettings = Sound(SoundTypes.FX, Source(racer), Clip("racer_throw", 0.5f));
         sound.SlidingStartSettings = Sound(SoundTypes.FX, Source(racer), Clip("racer_slide_start", 0.5f));
@@ -183,7 +183,6 @@ public static class GameScene
         movement.BackWheelCenter = New("BackWheelCenter", boss.transform, new Vector3(0f, 4f, -5f)).transform;
 
         AudioSource engine = Source(boss, Clip("boss_engine_loop", 2f), true);
-        engine.Play(); // "Play On Awake"
         sound.EngineSettings = Sound(SoundTypes.FX, engine);
         sound.EnrageSettings = Sound(SoundTypes.FX, Source(boss), Clip("boss_enrage", 1.5f));
         sound.BossHitSettings = Sound(SoundTypes.FX, null, Clip("boss_hit", 0.5f));
@@ -211,7 +210,7 @@ public static class GameScene
         barrel.AddComponent<BossPartHelper>().BaseObject = middle.GetComponent<BossPart>();
 
         // Arms at the sides: a solid box up high for aiming, a saw-blade trigger at the racer's height.
-        foreach (var (handle, x) in new[] { ("Arm_L", -6.5f), ("Arm_R", 6.5f) })
+        foreach (var (handle, x) in new[] { ("Arm_L", -7f), ("Arm_R", 7f) })
         {
             BossPart part = Part(boss.transform, handle, new Vector3(x, 5f, 2f), new Vector3(2f, 2f, 3f), explosion);
             Box(part.gameObject, new Vector3(0f, -3.5f, 1f), new Vector3(3f, 3f, 6f), true);
@@ -417,7 +416,7 @@ public static class GameScene
 
     #region Track
     /// <summary>
-    /// RandomGeneratorSmall at the origin facing +z; the start piece (ground z -50..60, "EndPoint" at
+    /// RandomGeneratorSmall at the origin facing +z; the start piece (ground z -70..60, "EndPoint" at
     /// z 60) and the inactive section templates under "LevelSections". Pickups and hazards lie on the
     /// centre line 50 or more along each section, so none comes before z 110.
     /// </summary>
@@ -426,7 +425,7 @@ public static class GameScene
         RandomGeneratorSmall generator = New("RandomGenerator").AddComponent<RandomGeneratorSmall>();
 
         GameObject start = New("Start");
-        Ground(start.transform, new Vector3(0f, 0f, 5f), 0f, 110f);
+        Ground(start.transform, new Vector3(0f, 0f, -5f), 0f, 130f);
         New("EndPoint", start.transform, new Vector3(0f, 0f, 60f));
         start.SetActive(false);
         generator.StartPiece = start;
@@ -487,53 +486,62 @@ public static class GameScene
 
         foreach (var (kind, at) in items)
         {
-            Item(section.transform, kind, PointAlong(chords, at));
+            Vector3 itemPosition;
+            float itemHeading;
+            PointAlong(chords, at, out itemPosition, out itemHeading);
+            Item(section.transform, kind, itemPosition, itemHeading);
         }
         section.SetActive(false);
     }
 
-    static Vector3 PointAlong(List<(Vector3 from, Vector3 to)> chords, float distance)
+    static void PointAlong(List<(Vector3 from, Vector3 to)> chords, float distance, out Vector3 position, out float heading)
     {
-        foreach (var (from, to) in chords)
+        for (int i = 0; ; i++)
         {
+            var (from, to) = chords[i];
             float length = Vector3.Distance(from, to);
-            if (distance <= length)
+            if (distance <= length || i == chords.Count - 1)
             {
-                return Vector3.Lerp(from, to, distance / length);
+                position = Vector3.Lerp(from, to, Mathf.Min(distance / length, 1f));
+                heading = Mathf.Atan2(to.x - from.x, to.z - from.z) * Mathf.Rad2Deg;
+                return;
             }
             distance -= length;
         }
-        return chords[chords.Count - 1].to;
     }
 
-    static void Item(Transform section, string kind, Vector3 position)
+    /// <summary>
+    /// Pickups and hazards lie across the track, 6 wide: a racer that has drifted off the centre line
+    /// on a curve still meets them, and one steering 4 or more from the centre passes them.
+    /// </summary>
+    static void Item(Transform section, string kind, Vector3 position, float heading)
     {
-        GameObject go = New(kind, section, position);
+        GameObject go = New(kind, section, position, Quaternion.Euler(0f, heading, 0f));
         switch (kind)
         {
             case "PickupNuts":
-                Box(go, new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 2f), true);
+                Box(go, new Vector3(0f, 1f, 0f), new Vector3(6f, 2f, 2f), true);
                 go.AddComponent<PickupNuts>();
                 go.AddComponent<SingleSoundManager>().Settings = Sound(SoundTypes.FX, null, Clip("pickup_nuts", 0.5f));
                 break;
             case "PickUpTreeSap":
-                Box(go, new Vector3(0f, 1f, 0f), new Vector3(2f, 2f, 2f), true);
+                Box(go, new Vector3(0f, 1f, 0f), new Vector3(6f, 2f, 2f), true);
                 go.AddComponent<PickUpTreeSap>();
                 go.AddComponent<PickUpVisual>();
                 break;
             case "BearTrap":
-                Box(go, new Vector3(0f, 0.5f, 0f), new Vector3(2f, 1f, 2f), true);
+                Box(go, new Vector3(0f, 0.5f, 0f), new Vector3(6f, 1f, 2f), true);
                 go.AddComponent<BearTrap>();
                 go.AddComponent<SingleSoundManager>().Settings = Sound(SoundTypes.FX, null, Clip("bear_trap", 0.5f));
                 break;
             case "Pitt":
-                Box(go, new Vector3(0f, -0.3f, 0f), new Vector3(4f, 1f, 3f), true);
+                Box(go, new Vector3(0f, -0.3f, 0f), new Vector3(6f, 1f, 3f), true);
                 go.AddComponent<Pitt>();
                 break;
             case "Obstacle":
                 go.tag = "Obstruction";
                 go.layer = LayerMask.NameToLayer("CollisionEnvironment");
-                Box(go, new Vector3(0f, 1.5f, 0f), new Vector3(4f, 3f, 1.5f));
+                Box(go, new Vector3(0f, 1.5f, 0f), new Vector3(6f, 3f, 1.5f));
                 break;
         }
     }

@@ -31,7 +31,15 @@ public static class Program
             {
                 Console.WriteLine("> " + line.Trim());
             }
-            string output = Commands.Execute(line);
+            string output;
+            try
+            {
+                output = Commands.Execute(line);
+            }
+            catch (Exception e)
+            {
+                output = "error: " + e.GetType().Name + ": " + e.Message;
+            }
             if (output.Length > 0)
             {
                 Console.WriteLine(output);

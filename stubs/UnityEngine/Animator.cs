@@ -50,7 +50,7 @@ namespace UnityEngine
         readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
         readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
         string _state;
-        float _time;
+        double _time;
 
         public AnimatorController runtimeAnimatorController
         {
@@ -89,7 +89,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Sync();
-            return new AnimatorStateInfo(_state, _time);
+            return new AnimatorStateInfo(_state, (float)_time);
         }
 
         internal override void HostFrame(float deltaTime, float unscaledDeltaTime)
@@ -101,7 +101,7 @@ namespace UnityEngine
             foreach (var t in _controller.Transitions)
             {
                 if (t.from != _state) continue;
-                if (t.condition == null ? _time >= 1f : GetBool(t.condition))
+                if (t.condition == null ? _time + 1e-6 >= 1.0 : GetBool(t.condition))
                 {
                     _state = t.to;
                     _time = 0f;

@@ -12,7 +12,20 @@ namespace UnityEngine
         public int pixelHeight { get; set; } = 1080;
         public float aspect => (float)pixelWidth / pixelHeight;
 
-        public static Camera main => null;
+        // The first enabled camera on an active scene object tagged "MainCamera".
+        public static Camera main
+        {
+            get
+            {
+                foreach (GameObject go in Host.Objects)
+                {
+                    if (!go.IsLive || !go.CompareTag("MainCamera")) continue;
+                    Camera c = go.GetComponent<Camera>();
+                    if (c != null && c.enabled) return c;
+                }
+                return null;
+            }
+        }
 
         float TanHalfFov => (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
 

@@ -80,7 +80,7 @@ namespace UnityEngine
             }
         }
 
-        internal static Object Instantiate(Object original, Transform parent, bool placed, Vector3 position, Quaternion rotation)
+        internal static Object Instantiate(Object original, bool placed, Vector3 position, Quaternion rotation)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?._gameObject;
@@ -101,24 +101,10 @@ namespace UnityEngine
                 CopyFields(from, to, map, 0);
             }
 
-            Transform t = copy._transform;
-            if (parent is not null)
-            {
-                t._parent = parent;
-                parent._children.Add(t);
-                if (placed)
-                {
-                    t.position = position;
-                    t.rotation = rotation;
-                }
-            }
-            else
-            {
-                Transform st = source._transform;
-                t._localPosition = placed ? position : st.position;
-                t._localRotation = placed ? rotation : st.rotation;
-                t._localScale = st._localScale;
-            }
+            Transform t = copy._transform, st = source._transform;
+            t._localPosition = placed ? position : st.position;
+            t._localRotation = placed ? rotation : st.rotation;
+            t._localScale = st._localScale;
             t.MarkDirty();
             Host.HierarchyChanged();
             Host.StructureChanged();

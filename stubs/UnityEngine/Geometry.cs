@@ -22,8 +22,8 @@ namespace UnityEngine
 
         public Ray(Vector3 origin, Vector3 direction) { _origin = origin; _direction = direction.normalized; }
 
-        public Vector3 origin { get => _origin; set => _origin = value; }
-        public Vector3 direction { get => _direction; set => _direction = value.normalized; }
+        public Vector3 origin => _origin;
+        public Vector3 direction => _direction;
         public Vector3 GetPoint(float distance) => _origin + _direction * distance;
 
         public override string ToString() => "Origin: " + _origin + ", Dir: " + _direction;
@@ -39,9 +39,6 @@ namespace UnityEngine
             _normal = inNormal.normalized;
             _distance = -Vector3.Dot(_normal, inPoint);
         }
-
-        public Vector3 normal => _normal;
-        public float distance => _distance;
 
         // Distance along the ray to the plane: false with 0 when parallel, false and negative when behind.
         public bool Raycast(Ray ray, out float enter)

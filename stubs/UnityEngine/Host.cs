@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Host, what Unity's player does around the scripts (scene loading, the frame loop, messages, destruction). Not Unity's code; written for the start and the tests.
+// Stand-in for the Unity engine: Host, the player around the scripts (scene loading, the frame loop, messages, destruction) for the start and the tests. Not Unity's code; written from the game's calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -81,8 +81,8 @@ namespace UnityEngine
                 RunStarts();
                 while (Time.NextFixedStep())
                 {
-                    Time.s_inFixed = true;
                     RunStarts();
+                    Time.s_inFixed = true;
                     RunMessage(FixedUpdaters, m => m.FixedUpdate);
                     Physics.Step(Time.fixedDeltaTime);
                     Time.s_inFixed = false;

@@ -14,12 +14,6 @@ namespace UnityEngine
 
         int _mask;
 
-        public int value
-        {
-            get => _mask;
-            set => _mask = value;
-        }
-
         public static implicit operator int(LayerMask mask) => mask._mask;
 
         public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
@@ -53,41 +47,25 @@ namespace UnityEngine
         internal float _distance;
         internal Collider _collider;
 
-        public Vector3 point
-        {
-            get => _point;
-            set => _point = value;
-        }
+        public Vector3 point => _point;
 
-        public Vector3 normal
-        {
-            get => _normal;
-            set => _normal = value;
-        }
+        public Vector3 normal => _normal;
 
-        public float distance
-        {
-            get => _distance;
-            set => _distance = value;
-        }
+        public float distance => _distance;
 
         public Collider collider => _collider;
 
         public Transform transform => _collider is not null ? _collider.transform : null;
-
-        public Rigidbody rigidbody => _collider is not null ? _collider.attachedRigidbody : null;
     }
 
     public struct ContactPoint
     {
         internal Vector3 _point, _normal;
-        internal Collider _thisCollider, _otherCollider;
+        internal Collider _otherCollider;
 
         public Vector3 point => _point;
 
         public Vector3 normal => _normal;
-
-        public Collider thisCollider => _thisCollider;
 
         public Collider otherCollider => _otherCollider;
     }
@@ -465,7 +443,7 @@ namespace UnityEngine
             return new Collision
             {
                 _collider = other,
-                _contacts = new[] { new ContactPoint { _point = point, _normal = normal, _thisCollider = self, _otherCollider = other } }
+                _contacts = new[] { new ContactPoint { _point = point, _normal = normal, _otherCollider = other } }
             };
         }
     }
