@@ -473,6 +473,10 @@ public static class GameScene
                 Quaternion.Euler(0f, heading, 0f)).transform);
         }
 
+        // The entry and exit that RandomGeneratorBig and RandomGeneratorLvl lay pieces by.
+        New("StartPoint", section.transform);
+        New("EndPoint", section.transform, position, Quaternion.Euler(0f, heading, 0f));
+
         PartScript part = section.AddComponent<PartScript>();
         part.Difficulty = difficulty;
         part.WayPoints = visual;

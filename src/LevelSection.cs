@@ -51,8 +51,8 @@ public class LevelSection : MonoBehaviour
     void FixedUpdate()
     {
         // Once player 0 is more than 5 units past this section's origin along z, the state is set
-        // to Branch.
-        if (GM.GetPlayer(0).transform.position.z > transform.position.z + 5)
+        // to Branch, unless the section has been passed.
+        if (SectionState != SectionStates.Passed && GM.GetPlayer(0).transform.position.z > transform.position.z + 5)
         {
             SectionState = SectionStates.Branch;
         }
