@@ -210,6 +210,8 @@ public class GameManager : MonoBehaviour
 
     public void EndGame()
     {
+        // A round left from the pause menu must not leave the fresh scene still.
+        Time.timeScale = 1f;
         SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
     }
 
