@@ -39,7 +39,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static bool HasKey(string key) => Values.ContainsKey(key ?? "");
 
         public static void Save()
         {
