@@ -33,6 +33,11 @@ public static class Commands
 
     public static string Execute(string line)
     {
+        // As in Unity, a loaded scene (at boot or after a reload) has its first frame before it takes input.
+        if (Host.FirstFrameDue)
+        {
+            Host.Frame();
+        }
         line = (line ?? "").Trim();
         if (line.Length == 0 || line.StartsWith("#"))
         {

@@ -78,7 +78,7 @@ public static class GameScene
         PlayerSoundManager sound = racer.AddComponent<PlayerSoundManager>();
         Rigidbody body = racer.AddComponent<Rigidbody>();
         body.mass = 200f;
-        body.drag = 2f;
+        body.drag = 1f;
         body.constraints = RigidbodyConstraints.FreezeRotation;
         CapsuleCollider capsule = racer.AddComponent<CapsuleCollider>();
         capsule.height = 2f;
@@ -95,6 +95,8 @@ public static class GameScene
         GameObject trail = New("SpeedBoostTrail", racer.transform, new Vector3(0f, 1f, -1f));
         trail.SetActive(false);
 
+        // Every boss part takes two nuts: 16 win a round.
+        behaviour.StartingNuts = 20;
         behaviour.BasicNut = nut;
         behaviour.BasicTreeSapMine = mine;
         behaviour.FiringPoint = firingPoint.transform;
@@ -105,7 +107,7 @@ public static class GameScene
         sound.RunningSettings = Sound(SoundTypes.FX, running);
         sound.ThrowingSettings = Sound(SoundTypes.FX, Source(racer), Clip("racer_throw", 0.5f));
         sound.SlidingStartSettings = Sound(SoundTypes.FX, Source(racer), Clip("racer_slide_start", 0.5f));
-        sound.SlidingAlongSettings = Sound(SoundTypes.FX, Source(racer), Clip("racer_slide", 1f));
+        sound.SlidingAlongSettings = Sound(SoundTypes.FX, Source(racer, null, true), Clip("racer_slide", 1f));
         sound.HitObjectSettings = Sound(SoundTypes.FX, Source(racer), Clip("racer_hit", 0.5f));
         sound.DieSettings = Sound(SoundTypes.FX, Source(racer), Clip("racer_die", 1.5f));
         return racer;
@@ -227,7 +229,7 @@ public static class GameScene
         Box(go, Vector3.zero, size);
         BossPart part = go.AddComponent<BossPart>();
         part.AnimationHandle = handle;
-        part.PartHealth = 5f;
+        part.PartHealth = 10f;
         part.ExplosionPrefab = explosion;
         return part;
     }
@@ -416,17 +418,18 @@ public static class GameScene
 
     #region Track
     /// <summary>
-    /// RandomGeneratorSmall at the origin facing +z; the start piece (ground z -70..60, "EndPoint" at
-    /// z 60) and the inactive section templates under "LevelSections". Pickups and hazards lie on the
-    /// centre line 50 or more along each section, so none comes before z 110.
+    /// RandomGeneratorSmall at the origin facing +z; the start piece (ground z -70..100, "EndPoint" at
+    /// z 100, beyond where the rail camera starts, 80 ahead of the boss) and the inactive section
+    /// templates under "LevelSections". Pickups and hazards lie on the centre line 50 or more along
+    /// each section, so none comes before z 150.
     /// </summary>
     static void Track(GameObject tree, GameObject bush)
     {
         RandomGeneratorSmall generator = New("RandomGenerator").AddComponent<RandomGeneratorSmall>();
 
         GameObject start = New("Start");
-        Ground(start.transform, new Vector3(0f, 0f, -5f), 0f, 130f);
-        New("EndPoint", start.transform, new Vector3(0f, 0f, 60f));
+        Ground(start.transform, new Vector3(0f, 0f, 15f), 0f, 170f);
+        New("EndPoint", start.transform, new Vector3(0f, 0f, 100f));
         start.SetActive(false);
         generator.StartPiece = start;
 

@@ -26,7 +26,7 @@ public class BearTrap : MonoBehaviour
     private void OnTriggerStay(Collider other)
     {
         // Time adds up only while the trap is triggered and a collider stays inside it. Once it
-        // passes TimeStill seconds, the saved state comes back.
+        // passes TimeStill seconds, the saved state comes back, unless the player died meanwhile.
         if (_hasTriggered)
         {
             _timer += Time.deltaTime;
@@ -36,8 +36,10 @@ public class BearTrap : MonoBehaviour
         {
             if (_hasTriggered)
             {
-                PB.PlayerState = _oldState;
+                if (PB.PlayerState != PlayerStates.Dead)
+                    PB.PlayerState = _oldState;
                 _hasTriggered = false;
+                _timer = 0f;
             }
         }
     }

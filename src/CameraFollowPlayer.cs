@@ -217,12 +217,13 @@ public class CameraFollowPlayer : MonoBehaviour, IPathFollow
 
 	void ChangeGameState(GameStates state)
 	{
-		// When GM reports GameOver or GameWin, the helper is destroyed and the target cleared.
-		if (GM.GameState == GameStates.GameOver)
+		// When GameOver or GameWin is left for anything but the pause menu, the helper is destroyed
+		// and the target cleared; a paused finished round keeps its target.
+		if (GM.GameState == GameStates.GameOver && state != GameStates.PauzeMenu)
 		{
 			EndGame();
 		}
-		else if (GM.GameState == GameStates.GameWin)
+		else if (GM.GameState == GameStates.GameWin && state != GameStates.PauzeMenu)
 		{
 			EndGame();
 		}

@@ -191,7 +191,8 @@ public class GameManager : MonoBehaviour
 
     /// <summary>
     /// The second racer comes in after the intro has begun, since its scripts read their animators
-    /// only at their Start; it gets the track the first racer has been given.
+    /// only at their Start; it gets the track the first racer has been given and is registered at
+    /// once, so the pieces laid on "GameTwoPlayerStart" hand it their paths too.
     /// </summary>
     public void StartTwoPlayer()
     {
@@ -202,6 +203,7 @@ public class GameManager : MonoBehaviour
         GameState = GameStates.Intro;
 
         GameObject second = Instantiate(CharacterPrefab, first.transform.TransformPoint(_secondPlayerOffset), first.transform.rotation);
+        SetPlayer(second, 1);
         PlayerMovement movement = second.GetComponent<PlayerMovement>();
         movement.SetPathArray(first.movement._splinePath.GetSplines());
         second.GetComponent<PlayerBehaviour>().Init(1);

@@ -84,8 +84,8 @@ public class LevelManager : MonoBehaviour
         for (int i = 0; i < LevelSectionsArr.Length; i++)
         {
             // The weight is 3 minus the gap to the current difficulty. At difficulty 5, a section
-            // of 4 gets 2 and one of 5 gets 3. Sections 3 or more apart get 0 or less.
-            _probabilitiesArr[i] = 3 - Mathf.Abs(CurrentDifficulty - LevelSectionsArr[i].Difficulty);
+            // of 4 gets 2 and one of 5 gets 3. Sections 3 or more apart get 0.
+            _probabilitiesArr[i] = Mathf.Max(0, 3 - Mathf.Abs(CurrentDifficulty - LevelSectionsArr[i].Difficulty));
             _maxRange += _probabilitiesArr[i];
         }
     }

@@ -30,16 +30,17 @@ public class PlayerAnimationManager : MonoBehaviour
 
     void Start()
     {
+        // OnEnable ran before Init gave the racer its number: the handlers move to that number.
+        OnDisable();
         _playerNumber = PB.PlayerNumber;
+        OnEnable();
         _deerAnim = GM.GetPlayer(_playerNumber).deerAnimator;
         _squirrelAnim = GM.GetPlayer(_playerNumber).squirrelAnimator;
     }
     
 	void OnEnable()
     {
-        // _playerNumber is still 0 here on first enable because Start assigns it later, so these
-        // per-player events are keyed to player 0 until the component is disabled and enabled
-        // again.
+        // On first enable _playerNumber is still 0; Start keys these events to the racer's number.
         EventManager<PlayerStates>.AddEvent("PlayerState" + _playerNumber, ChangePlayerState);
         EventManager.AddEvent("PlayerStartStuck" + _playerNumber, PlayerStartStuck);
         EventManager.AddEvent("PlayerFire" + _playerNumber, PlayerFire);

@@ -32,16 +32,17 @@ public class PlayerSoundManager : MonoBehaviour
     void Start()
     {
         // Volume and pitch set on the running source are kept as the full-speed levels, and the
-        // loop starts muted.
+        // loop starts muted. The handlers added in OnEnable move to the racer's number.
+        OnDisable();
         _playerNumber = PB.PlayerNumber;
+        OnEnable();
         _runningPitch = RunningSettings.source.pitch;
         _runningVolume = RunningSettings.source.volume;
         RunningSettings.source.volume = 0;
     }
     void OnEnable()
     {
-        // Subscribed in OnEnable, before Start has set _playerNumber, so these names use the value
-        // the field holds at that point.
+        // On first enable _playerNumber is still 0; Start keys these events to the racer's number.
         EventManager<PlayerStates>.AddEvent("PlayerState" + _playerNumber, ChangePlayerState);
         EventManager.AddEvent("PlayerFire" + _playerNumber, PlayerFire);
         EventManager.AddEvent("PlayerHitObject" + _playerNumber, PlayerHitObject);
@@ -128,6 +129,8 @@ public class PlayerSoundManager : MonoBehaviour
     void ChangeSoundVolume()
     {
         Common.SetupAudioSource(RunningSettings);
+        // The new level is the full-speed volume that Update scales.
+        _runningVolume = RunningSettings.source.volume;
     }
 
     IEnumerator FadeOut(AudioSource source, float duration)

@@ -602,12 +602,11 @@ public class PlayerUI : MonoBehaviour
     {
         if (BorderOverlay.activeSelf)
         {
-             OverlayFadeOut(0.3f);
             StopCoroutine("OverlayFadeIn");
             StopCoroutine("OverlayFadeOut");
             StopCoroutine("WaitAndShowOverlay");
-            // The delay is the 0.30 s fade-out time requested above plus a 0.05 s margin.
-            StartCoroutine(WaitAndShowOverlay(color, 0.30f + 0.05f));
+            StartCoroutine("OverlayFadeOut", 0.3f);
+            StartCoroutine("WaitAndShowOverlay", color);
         }
         else
         {
@@ -615,7 +614,7 @@ public class PlayerUI : MonoBehaviour
             StopCoroutine("OverlayFadeIn");
             StopCoroutine("OverlayFadeOut");
             StopCoroutine("WaitAndShowOverlay");
-            StartCoroutine(OverlayFadeIn(1));
+            StartCoroutine("OverlayFadeIn", 1f);
             if (fadeOutTime > 0)
             {
                 Invoke("DisableOverlay", fadeOutTime);
@@ -637,13 +636,14 @@ public class PlayerUI : MonoBehaviour
             StopCoroutine("OverlayFadeIn");
             StopCoroutine("OverlayFadeOut");
             StopCoroutine("WaitAndShowOverlay");
-            StartCoroutine(OverlayFadeOut(1));
+            StartCoroutine("OverlayFadeOut", 1f);
         }
     }
 
-    IEnumerator WaitAndShowOverlay(Color color, float time)
+    IEnumerator WaitAndShowOverlay(Color color)
     {
-        yield return new WaitForSeconds(time);
+        // The 0.30 s fade-out of the shown overlay plus a 0.05 s margin.
+        yield return new WaitForSeconds(0.30f + 0.05f);
         ShowOverlay(color);
     }
 
@@ -672,7 +672,7 @@ public class PlayerUI : MonoBehaviour
     IEnumerator OverlayFadeOut(float time)
     {
         Color c = _borderOverlayImage.color;
-        for (float t = 1.0f; t < 0.0f; t -= Time.deltaTime / time)
+        for (float t = 1.0f; t > 0.0f; t -= Time.deltaTime / time)
         {
             c.a = t * OverlayOpacity;
             _borderOverlayImage.color = c;

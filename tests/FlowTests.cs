@@ -33,7 +33,8 @@ public class FlowTests : GameTest
     [Fact]
     public void StartOnePlayer_RunsIntroThenOnePlayerWithHudAndShooterBoss()
     {
-        Do("wait 0.1", "click Button - Start 1", "wait 0.5");
+        // Clicked before any wait: the scene has its first frame first, as in Unity.
+        Do("click Button - Start 1", "wait 0.5");
         Assert.Equal(GameStates.Intro, GM.GameState);
         Assert.False(Active("MainMenu"));
         Assert.False(Music.isPlaying);
@@ -50,7 +51,7 @@ public class FlowTests : GameTest
         Assert.True(Active("HUD"));
         Assert.True(Active("PlayerHUD 1"));
         Assert.False(Active("PlayerHUD 2"));
-        Assert.Equal("10", TextOf("Nuts 1"));
+        Assert.Equal("20", TextOf("Nuts 1"));
         Assert.Equal("01", TextOf("TreeSap 1"));
         Assert.Equal(BossStage.Shooter, GM.Boss.behaviour.CurrentStage);
         Assert.True(GM.Boss.behaviour.MaxHealth > 0f);
@@ -87,11 +88,21 @@ public class FlowTests : GameTest
         Assert.True(Active("PlayerHUD 1") && Active("PlayerHUD 2"));
         Assert.True(Active("Crosshair 1") && Active("Crosshair 2"));
 
-        Do("press 1Fire", "wait 0.1");
-        Assert.Equal(9, second.behaviour.AmountOfNuts);
-        Assert.Equal(10, Racer.behaviour.AmountOfNuts);
-        Assert.Equal("09", TextOf("Nuts 2"));
-        Assert.Equal("10", TextOf("Nuts 1"));
+        Assert.Equal(second.movement._splinePath.GetListSize(), Racer.movement._splinePath.GetListSize());
+
+        // Racer 1's inputs throw and jump racer 1, whose animators and sounds answer its own events.
+        Do("press 1Fire", "press 1Jump", "wait 0.05");
+        Assert.True(second.squirrelAnimator.GetBool("ThrowingNuts"));
+        Assert.False(Racer.squirrelAnimator.GetBool("ThrowingNuts"));
+        Assert.True(second.deerAnimator.GetBool("Jump"));
+        Assert.False(Racer.deerAnimator.GetBool("Jump"));
+        Assert.True(second.transform.GetComponent<PlayerSoundManager>().ThrowingSettings.source.isPlaying);
+        Assert.False(Racer.transform.GetComponent<PlayerSoundManager>().ThrowingSettings.source.isPlaying);
+        Do("wait 0.05");
+        Assert.Equal(19, second.behaviour.AmountOfNuts);
+        Assert.Equal(20, Racer.behaviour.AmountOfNuts);
+        Assert.Equal("19", TextOf("Nuts 2"));
+        Assert.Equal("20", TextOf("Nuts 1"));
 
         GameObject helper = Find("CameraHelper");
         Assert.NotNull(helper);
@@ -100,6 +111,11 @@ public class FlowTests : GameTest
         Vector3 cam = GM.Cam.camera.transform.position - helper.transform.position;
         Assert.InRange(cam.x, -1f, 1f);
         Assert.InRange(cam.y, 13f, 17f);
+
+        // A new scene holds only its own racers' handlers: no left-over one of the clone answers racer 0.
+        Do("press PauzeGame", "wait 0.1", "click Button - New Game", "click Button - Start 1", "wait 3.5", "press 0Fire", "wait 0.1");
+        Assert.Equal(19, Racer.behaviour.AmountOfNuts);
+        Assert.DoesNotContain(Host.Log, line => line.Contains("couldn't be started"));
         AssertNoExceptions();
     }
 
@@ -135,7 +151,7 @@ public class FlowTests : GameTest
         Assert.Equal(1f, Time.timeScale);
         Assert.False(Active("PauzeMenu"));
         Assert.True(Active("HUD"));
-        Assert.Equal(9, Racer.behaviour.AmountOfNuts);
+        Assert.Equal(19, Racer.behaviour.AmountOfNuts);
         Assert.Equal(BossStage.Shooter, GM.Boss.behaviour.CurrentStage);
         Assert.InRange(Racer.transform.position.z, racer.z + 3f, racer.z + 15f);
         Assert.True(GM.Boss.transform.GetComponent<BossSoundManager>().EngineSettings.source.isPlaying);
@@ -233,18 +249,26 @@ public class FlowTests : GameTest
         AssertNoExceptions();
     }
 
-    [Fact]
-    public void CameraOnRail_StartsFarAheadOfBossAndStaysOnTrackWatchingRacer()
+    [Theory]
+    [InlineData(1)]
+    [InlineData(2)]
+    public void CameraOnRail_StartsFarAheadOfBossAndStaysOverTheTrackWatchingTheRacerAllRound(int seed)
     {
-        Do("wait 0.1", "click Button - Settings", "click Toggle - Camera On Rail", "click Button - Back");
+        GameScene.Boot(seed);
+        Do("click Button - Settings", "click Toggle - Camera On Rail", "click Button - Back");
         StartGame();
-        Transform cam = GM.Cam.camera.transform;
-        Assert.InRange(cam.position.z - GM.Boss.transform.position.z, 80f, 110f);
-        Do("axis 0Horizontal -1", "wait 1.25");
-        Assert.True(Mathf.Abs(Racer.transform.position.x) > 8f);
-        Assert.InRange(cam.position.x, -1f, 1f);
-        Vector3 toRacer = (Racer.transform.position - cam.position).normalized;
-        Assert.True(Vector3.Angle(cam.forward, toRacer) < 10f);
+        Camera cam = GM.Cam.camera;
+        Assert.InRange(cam.transform.position.z - GM.Boss.transform.position.z, 80f, 110f);
+        Do("axis 0Horizontal -1", "wait 0.5", "axis 0Horizontal 0");
+        for (int i = 0; i < 60 && GM.GameState == GameStates.OnePlayer; i++)
+        {
+            Do("wait 0.5");
+            RaycastHit ground;
+            Assert.True(Physics.Raycast(cam.transform.position, Vector3.down, out ground, 100f, LayerMask.GetMask("Ground")), "over the track at " + cam.transform.position);
+            Assert.InRange(ground.distance, 13f, 17f);
+            Vector3 seen = cam.WorldToScreenPoint(Racer.transform.position);
+            Assert.True(seen.z > 0f && seen.x > 0f && seen.x < cam.pixelWidth && seen.y > 0f && seen.y < cam.pixelHeight, "racer seen at " + seen);
+        }
         AssertNoExceptions();
     }
 
@@ -350,21 +374,27 @@ public class GameOverTests : GameTest
         Assert.True(distance > 30);
         Assert.Equal(distance, PlayerPrefs.GetInt("1"));
 
-        Do("wait 2");
-        Transform cam = GM.Cam.camera.transform, boss = GM.Boss.transform;
-        Vector3 lead = cam.position - boss.position;
-        Assert.InRange(lead.y, 13f, 17f);
-        Assert.InRange(new Vector2(lead.x, lead.z).magnitude, 20f, 36f);
-        Assert.True(Vector3.Angle(cam.forward, boss.position - cam.position) < 30f, "looks at the boss");
+        // The camera turns to the boss, and goes on with it after a pause.
+        foreach (string[] then in new[] { new[] { "wait 2" }, new[] { "press PauzeGame", "wait 0.1", "click Button - Continue", "wait 2" } })
+        {
+            Do(then);
+            Transform cam = GM.Cam.camera.transform, boss = GM.Boss.transform;
+            Vector3 lead = cam.position - boss.position;
+            Assert.InRange(lead.y, 13f, 17f);
+            Assert.InRange(new Vector2(lead.x, lead.z).magnitude, 20f, 36f);
+            Assert.True(Vector3.Angle(cam.forward, boss.position - cam.position) < 30f, "looks at the boss");
+        }
+        AssertNoExceptions();
 
-        Do("press PauzeGame", "wait 0.1", "click Button - New Game", "wait 0.1");
+        Do("press PauzeGame", "wait 0.1", "click Button - New Game");
         Assert.Equal(GameStates.MainMenu, GM.GameState);
         Assert.True(Find("MainMenu") != null);
         Assert.Null(Find("BigText"));
-        Assert.True(Vector3.Distance(GameScene.RacerPosition, Racer.transform.position) < 0.1f);
+        Assert.True(Vector3.Distance(GameScene.RacerPosition, Find("Player").transform.position) < 0.1f);
         Assert.Equal(distance, PlayerPrefs.GetInt("1"));
         Assert.Equal(1f, Time.timeScale);
-        StartGame();
+        // Clicked at once: the fresh scene has its first frame first.
+        Do("click Button - Start 1", "wait 3.5");
         Assert.Equal(GameStates.OnePlayer, GM.GameState);
         AssertNoExceptions();
     }
@@ -389,7 +419,6 @@ public class GameOverTests : GameTest
         StartGame();
         // A hit that leaves the part standing ("BossHit"); a destroying hit raises "BossPartDestroyed".
         BossPart part = GM.Boss.transform.Find("Launcher_M").GetComponent<BossPart>();
-        part.PartHealth = 10f;
         Racer.behaviour.AimingPoint = GM.Cam.camera.WorldToScreenPoint(part.transform.position) / GM.Cam.canvas.scaleFactor;
         float healthAtLoss = -1f;
         StandardEvent onLost = () => healthAtLoss = part.PartHealth;
@@ -409,7 +438,7 @@ public class GameOverTests : GameTest
         RunIntoPit("Button - Start 2");
         PlayerInfo dead = GM.GetPlayers().First(p => p.behaviour.PlayerState == PlayerStates.Dead);
         PlayerInfo alive = GM.GetPlayers().First(p => p.behaviour.PlayerState != PlayerStates.Dead);
-        Do("wait 2");
+        Do("wait 1", "press PauzeGame", "wait 0.1", "click Button - Continue", "wait 2");
         Vector3 lead = GM.Cam.camera.transform.position - alive.transform.position;
         Assert.InRange(lead.y, 13f, 17f);
         Assert.True(Mathf.Abs(dead.transform.position.x - alive.transform.position.x) > 3f);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -55,7 +56,7 @@ public class MoreTests : GameTest
     public void Blitzkrieg_PopupForFiveSeconds_SavedAndShownOnHighScores()
     {
         StartGame();
-        Fire(10);
+        Fire(20);
         Assert.True(Find("AchievementPopup").activeSelf);
         Assert.Equal("Achievement Unlocked\nBlitzkrieg", TextOf("AchievementText"));
         Assert.NotNull(Find("achievement"));
@@ -75,8 +76,8 @@ public class MoreTests : GameTest
     public void Blitzkrieg_NotWhenTheLastNutComesAfterTenSecondsOfPlay()
     {
         StartGame();
-        Fire(9);
-        Wait(9.5f);
+        Fire(19);
+        Wait(7.9f);
         Fire(1);
         Wait(0.2f);
         Assert.Equal(0, Racer.behaviour.AmountOfNuts);
@@ -128,6 +129,8 @@ public class MoreTests : GameTest
         Playing("racer_throw", sound.ThrowingSettings);
         Do("hold 0Crouch", "wait 0.1");
         Playing("racer_slide_start", sound.SlidingStartSettings);
+        Playing("racer_slide", sound.SlidingAlongSettings);
+        Do("wait 1.2");
         Playing("racer_slide", sound.SlidingAlongSettings);
         Do("release 0Crouch", "wait 0.1");
         Assert.False(sound.SlidingAlongSettings.source.isPlaying);
@@ -214,6 +217,12 @@ public class MoreTests : GameTest
         PlayerPrefs.SetFloat("FXVolume", 0.5f);
         EventManager<Vector3>.Invoke("MineSplat", Vector3.zero);
         Assert.Equal(0.5f, Find("mine_splat").GetComponent<AudioSource>().volume, 3);
+
+        // The racer's running loop too, at full speed.
+        StartGame();
+        EventManager.Invoke("ChangeSoundVolume");
+        Wait(0.5f);
+        Assert.InRange(Racer.transform.GetComponent<PlayerSoundManager>().RunningSettings.source.volume, 0.45f, 0.53f);
     }
 
     [Fact]
@@ -241,24 +250,31 @@ public class MoreTests : GameTest
     }
 
     [Fact]
-    public void RandomGeneratorLvl_LaysTenOfTheLevelSectionsEndToEndOnGameStart()
+    public void RandomGeneratorLvl_LaysTenOfTheLevelSectionsEndToEndOnGameStart_BothRacersRunThem()
     {
+        // The racers' track comes from this builder alone, from the scene's start piece on.
+        GameObject small = Find("RandomGenerator");
+        GameObject start = small.GetComponent<RandomGeneratorSmall>().StartPiece;
+        small.SetActive(false);
         Wait(0.1f);
         foreach (Transform template in Find("LevelSections").transform)
         {
             template.gameObject.AddComponent<MoreMarker>();
         }
-        GameObject start = NewInactive("LvlStart", Vector3.zero);
         start.AddComponent<MoreMarker>();
-        Child(start, "EndPoint", new Vector3(0f, 0f, 50f));
-        GameObject builder = NewInactive("LvlBuilder", new Vector3(-500f, 0f, 0f));
+        GameObject builder = NewInactive("LvlBuilder", Vector3.zero);
         builder.AddComponent<RandomGeneratorLvl>().StartPiece = start;
         builder.SetActive(true);
         MoreMarker.Woken.Clear();
 
         StartGame("Button - Start 2");
-        AssertChain(MoreMarker.Woken, new Vector3(-500f, 0f, 0f));
+        AssertChain(MoreMarker.Woken, Vector3.zero);
         Assert.All(MoreMarker.Woken.GetRange(1, 9), t => Assert.Matches("^(LV|TDM|ET|LB)_.*\\(Clone\\)$", t.name));
+        int laid = MoreMarker.Woken.GetRange(1, 9).Sum(t => t.GetComponent<PartScript>().WayPoints.SplinePath.GetListSize());
+        Assert.All(GM.GetPlayers(), racer => Assert.Equal(laid, racer.movement._splinePath.GetListSize()));
+        Wait(3f);
+        Assert.All(GM.GetPlayers(), racer => Assert.False(racer.movement._splinePath.IsBeforeFirstSpline));
+        AssertNoExceptions();
     }
 
     static void AssertChain(List<Transform> pieces, Vector3 origin)
@@ -304,14 +320,14 @@ public class MoreTests : GameTest
     public void LevelManager_WeighsSectionsByThreeMinusTheDifficultyGap()
     {
         LevelManager manager = Manager(Section("Five", 5, Vector3.zero), Section("Four", 4, Vector3.zero),
-            Section("Eight", 8, Vector3.zero));
+            Section("Eight", 8, Vector3.zero), Section("Ten", 10, Vector3.zero));
         Wait(0.1f);
         manager.CurrentDifficulty = 5;
-        var counts = new Dictionary<string, int> { ["Five"] = 0, ["Four"] = 0, ["Eight"] = 0 };
+        var counts = new Dictionary<string, int> { ["Five"] = 0, ["Four"] = 0, ["Eight"] = 0, ["Ten"] = 0 };
         for (int i = 0; i < 1000; i++) counts[manager.GetRandomSection().name]++;
         Assert.InRange(counts["Five"], 540, 660);
         Assert.InRange(counts["Four"], 340, 460);
-        Assert.Equal(0, counts["Eight"]);
+        Assert.Equal(0, counts["Eight"] + counts["Ten"]);
     }
 
     [Fact]
@@ -454,7 +470,7 @@ public class MoreTestsSeed2 : GameTest
 
         EventManager<float, float>.Invoke("PlayerTimedSpeedMult0", 2f, 1f);
         Assert.True(trail.activeSelf);
-        Wait(0.7f);
+        Wait(0.9f);
         Assert.InRange(Speed, 36f, 42f);
         Assert.True(trail.activeSelf);
         Wait(1f);
@@ -499,6 +515,8 @@ public class MoreTestsSeed3 : GameTest
     public void GhostMode_RunsThroughObstaclesThenTurnsBack()
     {
         StartGame();
+        // From z 100 on, so that the ghost runs through the obstacle at z 155.
+        Wait(2f);
         EventManager.AddEvent("PlayerStartStuck0", Stuck);
         EventManager.AddEvent("PlayerEndGhost0", Ended);
         EventManager<float>.Invoke("GhostMode0", 4.5f);
@@ -510,17 +528,29 @@ public class MoreTestsSeed3 : GameTest
         Assert.Equal("GHOOOoossst!", TextOf("HUD_Instruction"));
         Assert.True(Find("BorderOverlay").activeSelf);
 
-        Wait(4.3f);
-        Assert.True(Racer.transform.position.z > 125f);
+        // A new overlay over the shown one: the old one fades out in 0.3 s, then the new one shows.
+        Wait(1f);
+        EventManager.Invoke("GhostMode0");
+        Wait(0.33f);
+        Assert.Null(Find("BorderOverlay"));
+        Wait(0.1f);
+        Assert.True(Find("BorderOverlay").activeSelf);
+
+        Wait(2.87f);
+        Assert.True(Racer.transform.position.z > 165f);
         Assert.Equal((0, 0), (_stuck, _ended));
         Wait(0.4f);
         Assert.Equal(1, _ended);
         Assert.Equal(("Diffuse", "Diffuse"), (deer.material.shader.name, squirrel.material.shader.name));
+        // The overlay fades out over a second, then stays hidden.
+        Assert.True(Find("BorderOverlay").activeSelf);
+        Wait(1f);
         Assert.Null(Find("BorderOverlay"));
 
         MoreTests.Rock(8f);
         Wait(1f);
         Assert.Equal(1, _stuck);
+        Assert.Null(Find("BorderOverlay"));
         EventManager.RemoveEvent("PlayerStartStuck0", Stuck);
         EventManager.RemoveEvent("PlayerEndGhost0", Ended);
         AssertNoExceptions();

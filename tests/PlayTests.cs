@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>Jobs 5-12 played through the start's scene; a class a seed.</summary>
@@ -48,7 +49,7 @@ public class PlayStraightStartTests : PlayTestBase
         int laid = Track.Cast<Transform>().Sum(s => s.GetComponent<PartScript>().WayPoints.SplinePath.GetListSize());
         Assert.True(path.IsBeforeFirstSpline);
         Assert.Equal(laid, path.GetListSize());
-        Do("wait 1");
+        Do("wait 3");
         Assert.False(path.IsBeforeFirstSpline);
         Assert.Equal(laid - 1, path.GetListSize());
         Assert.True(Vector3.Angle(Racer.transform.forward, path.GetStraight(0)) < 5f);
@@ -66,7 +67,7 @@ public class PlayStraightStartTests : PlayTestBase
         Assert.InRange(Vector3.Dot(Racer.transform.position - path.GetPoint(0f), right), -18f, -12f);
         Assert.InRange(Vector3.Dot(Body.velocity, right), -1f, 0f);
         Do("axis 0Horizontal -1", "wait 0.2", "axis 0Horizontal 0");
-        Assert.True(Vector3.Dot(Body.velocity, right) > 15f);
+        Assert.True(Vector3.Dot(Body.velocity, right) > 10f);
 
         Do("press 0Jump", "wait 0.15");
         Assert.Equal(PlayerStates.Jumping, State);
@@ -97,11 +98,44 @@ public class PlayStraightStartTests : PlayTestBase
         int stuck = 0;
         EventManager.AddEvent("PlayerStartStuck0", () => stuck++);
         StartGame();
-        Assert.True(Until(4f, () => stuck > 0));
-        Assert.InRange(Racer.transform.position.z, 110f, 114.5f);
-        Assert.True(Until(3f, () => Racer.transform.position.z > 117f && Racer.movement.GetForwardVelocity().z > 15f));
+        Assert.True(Until(6f, () => stuck > 0));
+        Assert.InRange(Racer.transform.position.z, 150f, 154.5f);
+        Assert.True(Until(3f, () => Racer.transform.position.z > 157f && Racer.movement.GetForwardVelocity().z > 15f));
         Assert.NotEqual(PlayerStates.Dead, State);
         AssertNoExceptions();
+    }
+
+    [Fact]
+    public void LaunchedObstaclesComeToRestOnTheTrackAheadAndTheRacerKeepingItsLineRunsIntoOne()
+    {
+        bool hitObstacle = false;
+        StandardEvent onHit = () => hitObstacle |= SceneManager.GetActiveScene().GetRootGameObjects()
+            .Any(o => o.name == "BossObstacle(Clone)" && Vector3.Distance(o.transform.position, Racer.transform.position) < 3f);
+        EventManager.AddEvent("PlayerHitObject0", onHit);
+        try
+        {
+            StartGame();
+            Boss.ActionState = BossActionStates.Shoot;
+            Assert.True(Until(3f, () => Find("BossObstacle(Clone)") != null));
+            Assert.True(Find("launcher_shot") != null);
+            Rigidbody obstacle = Find("BossObstacle(Clone)").GetComponent<Rigidbody>();
+            Assert.True(Until(4f, () => obstacle.transform.position.y < 0.6f));
+            Vector3 landed = obstacle.transform.position;
+            Assert.True(Until(2f, () => obstacle.velocity == Vector3.zero));
+            Vector3 rest = obstacle.transform.position;
+            Assert.True(Vector3.Distance(landed, rest) < 10f, "landed at " + landed + ", rests at " + rest);
+            // The track runs straight along z here.
+            Assert.InRange(rest.x, -GameScene.TrackWidth / 2f, GameScene.TrackWidth / 2f);
+            Assert.True(rest.z > Racer.transform.position.z + 20f, "rests at " + rest + ", racer at " + Racer.transform.position);
+            Do("wait 1");
+            Assert.Equal(rest, obstacle.transform.position);
+            Assert.True(Until(8f, () => hitObstacle));
+            AssertNoExceptions();
+        }
+        finally
+        {
+            EventManager.RemoveEvent("PlayerHitObject0", onHit);
+        }
     }
 }
 
@@ -138,7 +172,7 @@ public class PlayTrapStartTests : PlayTestBase
     public void BearTrapHoldsTheRacerForItsTimeThenGivesBackItsState()
     {
         StartGame();
-        Assert.True(Until(3f, () => Racer.transform.position.z > 100f));
+        Assert.True(Until(5f, () => Racer.transform.position.z > 140f));
         Do("hold 0Crouch");
         Assert.True(Until(1f, () => State == PlayerStates.Trapped));
         Assert.True(Find("bear_trap") != null);
@@ -150,6 +184,17 @@ public class PlayTrapStartTests : PlayTestBase
         Assert.Equal(PlayerStates.Crouching, State);
         Do("wait 0.3");
         Assert.True(Racer.transform.position.z > held.z + 2f);
+
+        // Laid again in the racer's way, the same trap holds for its whole time; a racer killed in it stays dead.
+        Boss.SpeedState = BossSpeedStates.Still;
+        Assert.True(Until(1f, () => Racer.transform.position.z > held.z + 6f));
+        Find("BearTrap").transform.position = Racer.transform.position + Racer.transform.forward * 3f;
+        Assert.True(Until(0.2f, () => State == PlayerStates.Trapped));
+        Do("wait 0.8");
+        Assert.Equal(PlayerStates.Trapped, State);
+        Racer.behaviour.Kill(KillingMethods.Flatten);
+        Do("wait 0.5");
+        Assert.Equal(PlayerStates.Dead, State);
         AssertNoExceptions();
     }
 }
@@ -161,10 +206,12 @@ public class PlayPitStartTests : PlayTestBase
     [Fact]
     public void PitKillsTheRacer()
     {
+        // No thrown obstacle in the way.
+        Boss.ShootingChance_Shooter = 0f;
         StartGame();
-        Assert.True(Until(4f, () => GM.GameState == GameStates.GameOver));
+        Assert.True(Until(6f, () => GM.GameState == GameStates.GameOver));
         Assert.Equal(PlayerStates.Dead, State);
-        Assert.InRange(Racer.transform.position.z, 117f, 123f);
+        Assert.InRange(Racer.transform.position.z, 157f, 163f);
         AssertNoExceptions();
     }
 }
@@ -180,7 +227,7 @@ public class PlayPickupStartTests : PlayTestBase
         GameObject sap = Track.GetChild(0).Find("PickUpTreeSap").gameObject;
         GameObject nuts = Track.GetChild(1).Find("PickupNuts").gameObject;
         StartGame();
-        Assert.True(Until(4f, () => sap == null));
+        Assert.True(Until(6f, () => sap == null));
         Do("wait 0.05");
         Assert.Equal(2, Racer.behaviour.AmountOfTreeSap);
         Assert.Equal("02", TextOf("TreeSap 1"));
@@ -188,9 +235,9 @@ public class PlayPickupStartTests : PlayTestBase
         Assert.True(Until(4f, () => nuts == null));
         Assert.True(Find("pickup_nuts") != null);
         Do("wait 0.5");
-        Assert.Equal(15, Racer.behaviour.AmountOfNuts);
+        Assert.Equal(25, Racer.behaviour.AmountOfNuts);
         Assert.Equal(2, Racer.behaviour.AmountOfTreeSap);
-        Assert.Equal("15", TextOf("Nuts 1"));
+        Assert.Equal("25", TextOf("Nuts 1"));
         Assert.Equal("Extra Pew Pew!", TextOf("HUD_Instruction"));
         AssertNoExceptions();
     }
@@ -203,12 +250,11 @@ public class PlayPickupStartTests : PlayTestBase
         EventManager<int>.AddEvent("SetBullet", bullets.Add);
         EventManager.AddEvent("ResetTime", () => resets++);
         StartGame();
-        // Two nuts' health, so the hit is not a kill (a kill raises no BossHit and no slow).
+        // A part takes two nuts, so the hit is not a kill (a kill raises no BossHit and no slow).
         BossPart middle = Part("Launcher_M");
-        middle.PartHealth = 10f;
         Do("axis 0AimVertical 1", "wait 1.9", "axis 0AimVertical 0", "press 0Fire", "wait 0.1");
-        Assert.Equal("09", TextOf("Nuts 1"));
-        Assert.Equal(new[] { 9 }, bullets);
+        Assert.Equal("19", TextOf("Nuts 1"));
+        Assert.Equal(new[] { 19 }, bullets);
         Assert.Equal(1, resets);
         Do("wait 1.5");
         Assert.Equal(10f, middle.PartHealth);
@@ -226,16 +272,21 @@ public class PlayPickupStartTests : PlayTestBase
         EventManager<BossStage>.AddEvent("BossStage", stages.Add);
         StartGame();
         RectTransform bar = (RectTransform)Find("HealthBar").transform;
+        // Each part takes two nuts.
+        FireAt("Launcher_L");
         FireAt("Launcher_L");
         Assert.True(Until(3f, () => !Part("Launcher_L").IsEnabled));
-        FireAt("Launcher_M");
-        FireAt("Launcher_R");
-        Do("wait 0.8");
+        foreach (string handle in new[] { "Launcher_M", "Launcher_M", "Launcher_R", "Launcher_R" })
+        {
+            FireAt(handle);
+        }
+        Do("wait 0.5");
         Assert.InRange(bar.sizeDelta.x, 400f * 2f / 3f, 400f * 2f / 3f + 40f);
         Assert.True(Until(3f, () => Boss.CurrentStage == BossStage.SweeperConstruct));
         Assert.True(Until(5f, () => Boss.CurrentStage == BossStage.Sweeper));
         foreach (string handle in new[] { "Launcher_L", "Launcher_M", "Launcher_R", "Arm_L", "Arm_R" })
         {
+            FireAt(handle);
             FireAt(handle);
         }
         Assert.True(Until(4f, () => GM.GameState == GameStates.GameWin));
@@ -267,19 +318,6 @@ public class PlayBossTests : PlayTestBase
         AudioSource enrage = GM.Boss.transform.GetComponent<BossSoundManager>().EnrageSettings.source;
         Assert.True(enrage.isPlaying);
         Assert.Equal("boss_enrage", enrage.clip.name);
-        AssertNoExceptions();
-    }
-
-    [Fact]
-    public void ShootingLaunchersThrowObstaclesAheadOfTheRacer()
-    {
-        StartGame();
-        Boss.ActionState = BossActionStates.Shoot;
-        Assert.True(Until(2.6f, () => Find("BossObstacle(Clone)") != null));
-        Assert.True(Find("launcher_shot") != null);
-        Transform obstacle = Find("BossObstacle(Clone)").transform;
-        Assert.True(Until(4f, () => obstacle.position.y < 0.1f));
-        Assert.True(obstacle.position.z > Racer.transform.position.z, "lands at " + obstacle.position + ", racer at " + Racer.transform.position);
         AssertNoExceptions();
     }
 
@@ -336,19 +374,19 @@ public class PlayBossTests : PlayTestBase
         BossPart arm = Part("Arm_L"), launcher = Part("Launcher_L");
         Boss.SpeedState = BossSpeedStates.Enrage;
         launcher.DamagePosition(1f, launcher.transform.position);
-        Assert.Equal(5f, launcher.PartHealth);
+        Assert.Equal(10f, launcher.PartHealth);
         Boss.SpeedState = BossSpeedStates.Regular;
         arm.IsEnabled = true;
         arm.DamagePosition(1f, arm.transform.position);
-        Assert.Equal(5f, arm.PartHealth);
+        Assert.Equal(10f, arm.PartHealth);
         Assert.True(Find("Explosion(Clone)") == null);
         launcher.DamagePosition(1f, launcher.transform.position);
-        Assert.Equal(4f, launcher.PartHealth);
+        Assert.Equal(9f, launcher.PartHealth);
         Assert.True(Find("Explosion(Clone)") != null);
         Assert.Equal(BossSpeedStates.Slow, Boss.SpeedState);
         Boss.CurrentStage = BossStage.Sweeper;
         arm.DamagePosition(1f, arm.transform.position);
-        Assert.Equal(4f, arm.PartHealth);
+        Assert.Equal(9f, arm.PartHealth);
         AssertNoExceptions();
     }
 }

@@ -13,6 +13,9 @@ namespace UnityEngine
         // Set by Application.Quit.
         public static bool QuitRequested { get; set; }
 
+        // True from a scene's loading until its first frame (Start and the first updates) has begun.
+        public static bool FirstFrameDue { get; private set; }
+
         // The PlayerPrefs file; read when first needed, written on every Set.
         public static string PrefsPath { get; set; } = "PlayerPrefs.txt";
 
@@ -74,6 +77,7 @@ namespace UnityEngine
         public static void Frame()
         {
             s_inFrame = true;
+            FirstFrameDue = false;
             try
             {
                 Time.BeginFrame(FrameTime);
@@ -551,6 +555,7 @@ namespace UnityEngine
             DestroyAll(false);
             Compact(true);
             s_activeScene = name;
+            FirstFrameDue = true;
             Time.s_levelLoadTime = Time.s_time;
             Deferring = true;
             try

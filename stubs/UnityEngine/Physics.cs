@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: plain box physics (raycasts, rigid bodies pushed out of solid boxes, trigger and collision messages), LayerMask, RaycastHit, Collision. Not Unity's code; written from the game's calls.
+// Stand-in for the Unity engine: plain box physics (raycasts, rigid bodies pushed out of solid boxes, friction on what they rest on, trigger and collision messages), LayerMask, RaycastHit, Collision. Not Unity's code; written from the game's calls.
 using System;
 using System.Collections.Generic;
 
@@ -199,6 +199,9 @@ namespace UnityEngine
 
         const float StepUp = 0.02f;
         const float TouchTolerance = 0.01f;
+        // Above Unity's default of 0.6: the stand-in's boxes neither tip nor roll, and this stands for the speed a thrown box
+        // loses to that when it lands.
+        const float FrictionCoefficient = 2.5f;
 
         internal static void Step(float dt)
         {
@@ -264,10 +267,23 @@ namespace UnityEngine
                     {
                         Vector3 n = push / pl;
                         float vn = Vector3.Dot(rb._velocity, n);
-                        if (vn < 0f) rb._velocity -= n * vn;
+                        if (vn < 0f)
+                        {
+                            rb._velocity -= n * vn;
+                            if (n.y > 0f) Friction(rb, -vn);
+                        }
                     }
                 }
             }
+        }
+
+        // Resting on what is below: the velocity along it loses FrictionCoefficient times the speed that the contact took
+        // (Coulomb friction), down to a stop.
+        static void Friction(Rigidbody rb, float normalSpeed)
+        {
+            Vector3 along = new Vector3(rb._velocity.x, 0f, rb._velocity.z);
+            float speed = along.magnitude;
+            if (speed > 0f) rb._velocity -= along * (Math.Min(speed, FrictionCoefficient * normalSpeed) / speed);
         }
 
         // The shortest way out of o along one axis, preferring axes along which the box was clear of o before this step's move,
