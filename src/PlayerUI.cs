@@ -386,7 +386,7 @@ public class PlayerUI : MonoBehaviour
     void EventStartGhost()
     {
         _isGhost = true;
-        ShowOverlay(ConfusedColor, -1f);
+        ShowOverlay(GhostColor, -1f);
         ShowInstructions("GHOOOoossst!", 1f);
     }
     void EventEndGhost()

@@ -527,6 +527,8 @@ public class MoreTestsSeed3 : GameTest
         Assert.Same(Racer.movement.GhostShader, squirrel.material.shader);
         Assert.Equal("GHOOOoossst!", TextOf("HUD_Instruction"));
         Assert.True(Find("BorderOverlay").activeSelf);
+        Color shown = Find("BorderOverlay").GetComponent<Image>().color;
+        Assert.Equal((1f, 1f, 1f), (shown.r, shown.g, shown.b));
 
         // A new overlay over the shown one: the old one fades out in 0.3 s, then the new one shows.
         Wait(1f);

@@ -330,6 +330,8 @@ public class PlayBossTests : PlayTestBase
         StartGame();
         Do(dodge, "wait 0.1");
         Boss.ActionState = BossActionStates.Sweep;
+        // Turned as on a curve: the racer beside the body, in the saw's reach, is inside the body's world-aligned bounds.
+        GM.Boss.transform.rotation = Quaternion.Euler(0f, 20f, 0f);
         Racer.transform.position = GM.Boss.transform.TransformPoint(new Vector3(7.5f, 0f, 3f)) + Vector3.up * Racer.transform.position.y;
         Do("wait 0.05");
         Assert.Equal(after, State);

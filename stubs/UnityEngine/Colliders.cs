@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Collider, BoxCollider and CapsuleCollider, each a world-space axis-aligned box. Not Unity's code; written from the game's calls.
+// Stand-in for the Unity engine: Collider, BoxCollider and CapsuleCollider, each a box turned with its transform (kept also as its world-space axis-aligned bounds). Not Unity's code; written from the game's calls.
 using System;
 
 namespace UnityEngine
@@ -15,6 +15,8 @@ namespace UnityEngine
         int _boxStamp = -1, _boxParam = -1;
         Transform _boxTransform;
         internal Vector3 _min, _max;
+        // The turned box: its centre, the transform's axes (scaled) and the local half size along each.
+        internal Vector3 _center, _axisX, _axisY, _axisZ, _halfSize;
         int _bodyVersion = -1;
         Rigidbody _body;
         internal Rigidbody _stepBody;
@@ -55,7 +57,7 @@ namespace UnityEngine
             halfSize = Vector3.zero;
         }
 
-        // Brings _min/_max up to date: the bounds of the local box's corners taken through the transform.
+        // Brings the turned box and _min/_max up to date: the bounds of the local box's corners taken through the transform.
         internal void UpdateBox()
         {
             Transform t = _gameObject._transform;
@@ -68,6 +70,11 @@ namespace UnityEngine
             float ez = Math.Abs(m.m20) * h.x + Math.Abs(m.m21) * h.y + Math.Abs(m.m22) * h.z;
             _min = new Vector3(p.x - ex, p.y - ey, p.z - ez);
             _max = new Vector3(p.x + ex, p.y + ey, p.z + ez);
+            _center = p;
+            _axisX = new Vector3(m.m00, m.m10, m.m20);
+            _axisY = new Vector3(m.m01, m.m11, m.m21);
+            _axisZ = new Vector3(m.m02, m.m12, m.m22);
+            _halfSize = h;
             _boxStamp = t._stamp;
             _boxParam = _paramVersion;
             _boxTransform = t;

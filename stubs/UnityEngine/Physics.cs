@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: plain box physics (raycasts, rigid bodies pushed out of solid boxes, friction on what they rest on, trigger and collision messages), LayerMask, RaycastHit, Collision. Not Unity's code; written from the game's calls.
+// Stand-in for the Unity engine: plain box physics (raycasts, rigid bodies pushed out of solid boxes, friction on what they rest on, trigger messages where the turned boxes meet, collision messages), LayerMask, RaycastHit, Collision. Not Unity's code; written from the game's calls.
 using System;
 using System.Collections.Generic;
 
@@ -343,7 +343,7 @@ namespace UnityEngine
                     bool trigger = a.isTrigger || b.isTrigger;
                     bool overlap = trigger
                         ? a._min.x < b._max.x && b._min.x < a._max.x && a._min.y < b._max.y && b._min.y < a._max.y &&
-                          a._min.z < b._max.z && b._min.z < a._max.z
+                          a._min.z < b._max.z && b._min.z < a._max.z && BoxesMeet(a, b)
                         : a._min.x <= b._max.x + TouchTolerance && b._min.x <= a._max.x + TouchTolerance &&
                           a._min.y <= b._max.y + TouchTolerance && b._min.y <= a._max.y + TouchTolerance &&
                           a._min.z <= b._max.z + TouchTolerance && b._min.z <= a._max.z + TouchTolerance;
@@ -382,6 +382,27 @@ namespace UnityEngine
             }
             s_events.Clear();
         }
+
+        // Whether the two boxes, as they are turned, overlap: no axis among their faces' normals and the crosses of their edges
+        // keeps them apart (separating axes).
+        static bool BoxesMeet(Collider a, Collider b)
+        {
+            Vector3 d = b._center - a._center;
+            for (int i = 0; i < 15; i++)
+            {
+                Vector3 axis = i < 3 ? Axis(a, i) : i < 6 ? Axis(b, i - 3) : Vector3.Cross(Axis(a, (i - 6) / 3), Axis(b, (i - 6) % 3));
+                if (axis.sqrMagnitude < 1e-8f) continue;
+                if (Math.Abs(Vector3.Dot(d, axis)) >= Reach(a, axis) + Reach(b, axis)) return false;
+            }
+            return true;
+        }
+
+        static Vector3 Axis(Collider c, int a) => a == 0 ? c._axisX : a == 1 ? c._axisY : c._axisZ;
+
+        // Half the box's width along the axis (scaled by its length).
+        static float Reach(Collider c, Vector3 axis) =>
+            Math.Abs(Vector3.Dot(c._axisX, axis)) * c._halfSize.x + Math.Abs(Vector3.Dot(c._axisY, axis)) * c._halfSize.y +
+            Math.Abs(Vector3.Dot(c._axisZ, axis)) * c._halfSize.z;
 
         // Sends the message about other to the scripts on self's object and, if different, on its rigid body's object.
         static void Deliver(Kind kind, Collider self, Collider other)
