@@ -16,7 +16,7 @@ namespace UnityEngine
         Transform _boxTransform;
         internal Vector3 _min, _max;
         // The turned box: its centre, the transform's axes (scaled) and the local half size along each.
-        internal Vector3 _center, _axisX, _axisY, _axisZ, _halfSize;
+        internal Vector3 _boxCenter, _axisX, _axisY, _axisZ, _halfSize;
         int _bodyVersion = -1;
         Rigidbody _body;
         internal Rigidbody _stepBody;
@@ -70,7 +70,7 @@ namespace UnityEngine
             float ez = Math.Abs(m.m20) * h.x + Math.Abs(m.m21) * h.y + Math.Abs(m.m22) * h.z;
             _min = new Vector3(p.x - ex, p.y - ey, p.z - ez);
             _max = new Vector3(p.x + ex, p.y + ey, p.z + ez);
-            _center = p;
+            _boxCenter = p;
             _axisX = new Vector3(m.m00, m.m10, m.m20);
             _axisY = new Vector3(m.m01, m.m11, m.m21);
             _axisZ = new Vector3(m.m02, m.m12, m.m22);

@@ -387,7 +387,7 @@ namespace UnityEngine
         // keeps them apart (separating axes).
         static bool BoxesMeet(Collider a, Collider b)
         {
-            Vector3 d = b._center - a._center;
+            Vector3 d = b._boxCenter - a._boxCenter;
             for (int i = 0; i < 15; i++)
             {
                 Vector3 axis = i < 3 ? Axis(a, i) : i < 6 ? Axis(b, i - 3) : Vector3.Cross(Axis(a, (i - 6) / 3), Axis(b, (i - 6) % 3));
