@@ -32,15 +32,19 @@ public static class GameScene
     public static void Setup()
     {
         // The project's physics settings: nuts and mines pass through the racers and each other;
-        // the boss's thrown obstacles pass through its own parts.
+        // the boss's thrown obstacles pass through its own parts, and a ghost racer through them.
         int player = LayerMask.NameToLayer("Player");
+        int ghost = LayerMask.NameToLayer("PlayerGhost");
         int nutLayer = LayerMask.NameToLayer("Nut");
         int mineLayer = LayerMask.NameToLayer("Mine");
         Physics.IgnoreLayerCollision(nutLayer, player, true);
+        Physics.IgnoreLayerCollision(nutLayer, ghost, true);
         Physics.IgnoreLayerCollision(nutLayer, nutLayer, true);
         Physics.IgnoreLayerCollision(nutLayer, mineLayer, true);
         Physics.IgnoreLayerCollision(mineLayer, player, true);
+        Physics.IgnoreLayerCollision(mineLayer, ghost, true);
         Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Monster"), LayerMask.NameToLayer("CollisionEnvironment"), true);
+        Physics.IgnoreLayerCollision(ghost, LayerMask.NameToLayer("CollisionEnvironment"), true);
 
         // Assets
         GameObject nut = NutPrefab();

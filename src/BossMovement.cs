@@ -119,7 +119,7 @@ public class BossMovement : MonoBehaviour, IPathFollow
 			// starting direction.
 			_runningDirection = _splinePath.GetDirection(0f);
 			_currentVelocity = _runningDirection * _targetSpeed;
-			_transf.Translate(_currentVelocity * Time.deltaTime);
+			_transf.Translate(_currentVelocity * Time.deltaTime, Space.World);
 			
 			return;
 		}
@@ -135,16 +135,20 @@ public class BossMovement : MonoBehaviour, IPathFollow
 		
 		// Each ray starts 200 units above a wheel centre, offset 7 units either side on world x,
 		// so it still finds ground when the wheel has sunk below it. A ray that hits nothing
-		// leaves its point at Vector3.zero, and that point enters the average.
-		Physics.Raycast(FrontWheelCenter.position - new Vector3(wheelDistance / 2, -cutoffHeight, 0f), Vector3.down, out hit1, Mathf.Infinity, groundMask);
-		Physics.Raycast(FrontWheelCenter.position + new Vector3(wheelDistance / 2, cutoffHeight, 0f), Vector3.down, out hit2, Mathf.Infinity, groundMask);
-		Physics.Raycast(BackWheelCenter.position - new Vector3(wheelDistance / 2, -cutoffHeight, 0f), Vector3.down, out hit3, Mathf.Infinity, groundMask);
-		Physics.Raycast(BackWheelCenter.position + new Vector3(wheelDistance / 2, cutoffHeight, 0f), Vector3.down, out hit4, Mathf.Infinity, groundMask);
+		// takes the point of the other ray at that wheel; where both miss, Vector3.zero is used.
+		bool hasHit1 = Physics.Raycast(FrontWheelCenter.position - new Vector3(wheelDistance / 2, -cutoffHeight, 0f), Vector3.down, out hit1, Mathf.Infinity, groundMask);
+		bool hasHit2 = Physics.Raycast(FrontWheelCenter.position + new Vector3(wheelDistance / 2, cutoffHeight, 0f), Vector3.down, out hit2, Mathf.Infinity, groundMask);
+		bool hasHit3 = Physics.Raycast(BackWheelCenter.position - new Vector3(wheelDistance / 2, -cutoffHeight, 0f), Vector3.down, out hit3, Mathf.Infinity, groundMask);
+		bool hasHit4 = Physics.Raycast(BackWheelCenter.position + new Vector3(wheelDistance / 2, cutoffHeight, 0f), Vector3.down, out hit4, Mathf.Infinity, groundMask);
+		if (!hasHit1) hit1 = hit2;
+		if (!hasHit2) hit2 = hit1;
+		if (!hasHit3) hit3 = hit4;
+		if (!hasHit4) hit4 = hit3;
 		Vector3 groundPosition1 = (hit1.point + hit2.point) / 2;
 
-		// More than 1 unit from the ground, the boss falls with accumulated gravity instead of
-		// snapping down; on contact the fall speed resets.
-		if (Mathf.Abs(groundPosition1.y - _transf.position.y) > 1)
+		// More than 1 unit above the ground, the boss falls with accumulated gravity instead of
+		// snapping down; otherwise it stands on the ground and the fall speed resets.
+		if (_transf.position.y - groundPosition1.y > 1)
 		{
 			_frontVerticalVelocity += Physics.gravity.y * Time.deltaTime;
 			lerpedPos.y = base.transform.position.y + _frontVerticalVelocity * Time.deltaTime;

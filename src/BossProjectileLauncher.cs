@@ -93,7 +93,11 @@ public class BossProjectileLauncher : MonoBehaviour
 	IEnumerator WaitAndShoot(float time)
 	{
 		yield return new WaitForSeconds(time);
-		ShootObstacle();
+		// The first shot keeps to FixedUpdate's rules: none once shooting stopped or the part is destroyed.
+		if (_isShooting && PartScript.IsEnabled)
+		{
+			ShootObstacle();
+		}
 	}
 
 	void ShootObstacle()

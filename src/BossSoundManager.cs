@@ -67,10 +67,10 @@ public class BossSoundManager : MonoBehaviour
 
 		if (_SawbladeStage == 0)
 		{
-			if (!SawbladeSettings.source.isPlaying)
+			if (!SawbladeSettings.source.isPlaying && GM.GameState != GameStates.PauzeMenu)
 			{
 				// After the start clip ends, switches to the looping clip, and only then starts
-				// the sweep movement of arms still active.
+				// the sweep movement of arms still active. A paused clip has not ended.
 				SawbladeSettings.source.clip = SawbladeSettings.sounds[++_SawbladeStage];
 				SawbladeSettings.source.loop = true;
 				SawbladeSettings.source.Play();

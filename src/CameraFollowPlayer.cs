@@ -148,12 +148,12 @@ public class CameraFollowPlayer : MonoBehaviour, IPathFollow
 		RaycastHit hit;
 		LayerMask groundMask = LayerMask.GetMask("Ground");
 		float cutoffHeight = 100f;
-		Physics.Raycast(destination + Vector3.up * cutoffHeight, Vector3.down, out hit, Mathf.Infinity, groundMask);
+		bool hasGround = Physics.Raycast(destination + Vector3.up * cutoffHeight, Vector3.down, out hit, Mathf.Infinity, groundMask);
 		
 		// hit.distance − 100 is the destination's clearance above ground. Below leading.y − 5 it
 		// is raised to exactly leading.y: with y 15 and distance 105, clearance 5 is raised by 10.
-		// A miss gives distance 0 and a 115 rise.
-		if (hit.distance - cutoffHeight < CameraLeading.y - 5f)
+		// With no ground below, the height is left as it is.
+		if (hasGround && hit.distance - cutoffHeight < CameraLeading.y - 5f)
 		{
 			destination.y += CameraLeading.y - hit.distance + cutoffHeight;
 		}

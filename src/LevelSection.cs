@@ -76,7 +76,9 @@ public class LevelSection : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        if (other.CompareTag("Player"))
+        // The first racer to enter makes the section Current; a later one, in a two-player game,
+        // finds it no longer Upcoming.
+        if (other.CompareTag("Player") && SectionState == SectionStates.Upcoming)
         {
             SectionState = SectionStates.Current;
         }

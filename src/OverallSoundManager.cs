@@ -76,9 +76,10 @@ public class OverallSoundManager : MonoBehaviour
             MenuSettings.source.Play();
         }
 
-        // Once the end clip finishes, this event fires every frame while the index stays at 2.
+        // Once the end clip finishes, this event fires once and the sequence is over.
         if (!MenuSettings.source.isPlaying && _currentMenuLoop == 2)
         {
+            _currentMenuLoop = 3;
             EventManager.Invoke("MenuMusicStopped");
         }
     }

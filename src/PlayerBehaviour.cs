@@ -217,9 +217,9 @@ public class PlayerBehaviour : MonoBehaviour {
         // Target in this case is a part of the boss (the feet)
         if (bossHit)
         {
-            // Flight time is taken from the vertical motion alone, t = (vy + sqrt(vy² + 2g·dy)) /
+            // Flight time is taken from the vertical motion alone, t = (vy + sqrt(vy² - 2g·dy)) /
             // g. For example vy = 10, dy = 0 and g = 9.81 give about 2.04 s.
-            float time = (launchVelocity.y + Mathf.Sqrt(Mathf.Pow(launchVelocity.y, 2) + 2 * -Physics.gravity.y * distanceToBoss.y)) / -Physics.gravity.y;
+            float time = (launchVelocity.y + Mathf.Sqrt(Mathf.Pow(launchVelocity.y, 2) - 2 * -Physics.gravity.y * distanceToBoss.y)) / -Physics.gravity.y;
             StartCoroutine(WaitAndHitBoss(info.collider.gameObject, target, time, nut.GetComponent<ProjectileBehaviour>().Damage));
         }
     }

@@ -218,7 +218,7 @@ public class PlayerMovement : MonoBehaviour, IPathFollow
     }
 
     /// <summary>
-    /// The speed multiplier resets to 1 on every step after its timer runs out, not just once.
+    /// The speed multiplier resets to 1 once its timer runs out.
     /// </summary>
     private void ProcessTimers()
     {
@@ -228,7 +228,7 @@ public class PlayerMovement : MonoBehaviour, IPathFollow
         {
             _speedMultTimer -= delta;
         }
-        else
+        else if (_speedMultiplier != 1)
         {
             _speedMultiplier = 1;
             SpeedBoostTrail.SetActive(false);
@@ -255,8 +255,7 @@ public class PlayerMovement : MonoBehaviour, IPathFollow
                 if (!_insideAnObstruction)
                 {
                     _isGhost = false;
-                    int envLayer = LayerMask.NameToLayer("CollisionEnvironment");
-                    Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Player"), envLayer, false);
+                    gameObject.layer = LayerMask.NameToLayer("Player");
                     gameObject.GetComponentInChildren<Renderer>().material.shader = Shader.Find("Diffuse");
                     gameObject.transform.FindChild("Squirrel").FindChild("Squirrel_A").FindChild("Squirrel_A").GetComponent<Renderer>().material.shader = Shader.Find("Diffuse");
                     EventManager.Invoke("PlayerEndGhost" + _playerNumber);
@@ -269,9 +268,12 @@ public class PlayerMovement : MonoBehaviour, IPathFollow
     {
         if (!_isStuck)
         {
-            // Stuck means forward real speed under half the target speed for longer than
-            // StuckDetectionTime; e.g. target 20 and slow 1 gives a 10 threshold.
-            if (_transf.InverseTransformDirection(_realVelocity).z < (_currentVelocity * _slowMultiplier) * 0.5f)
+            // Stuck means forward real speed under half the target speed, as ProcessMovement sets
+            // it, for longer than StuckDetectionTime; e.g. target 20 gives a 10 threshold.
+            float targetVelocity = _currentVelocity * _speedMultiplier * _slowMultiplier;
+            if (PB.PlayerState == PlayerStates.Crouching)
+                targetVelocity *= CrouchSpeedMultiplier;
+            if (_transf.InverseTransformDirection(_realVelocity).z < targetVelocity * 0.5f)
             {
                 _stuckTimer += Time.deltaTime;
                 // Check Stuck
@@ -311,13 +313,13 @@ public class PlayerMovement : MonoBehaviour, IPathFollow
         // Get Grounded
         Ray ray = new Ray(_transf.position - new Vector3(0, -0.1f, 0), -_transf.up);
         RaycastHit hit;
-        Physics.Raycast(ray, out hit);
+        bool hasHit = Physics.Raycast(ray, out hit);
         // 0.966 is about cos 15°; near-flat ground needs to be within 0.2, steeper ground within 1
-        // to count as grounded.
+        // to count as grounded, and with nothing below the racer is in the air.
         if (Mathf.Abs(Vector3.Dot(hit.normal, Vector3.up)) > 0.966f)
-            IsGrounded = hit.distance < 0.2f;
+            IsGrounded = hasHit && hit.distance < 0.2f;
         else
-            IsGrounded = hit.distance < 1f;
+            IsGrounded = hasHit && hit.distance < 1f;
 
 
         // On landing the state returns to crouch or run, but a jump younger than 0.1 of behaviour
@@ -458,6 +460,7 @@ public class PlayerMovement : MonoBehaviour, IPathFollow
             if (_isStuck)
             {
                 _isStuck = false;
+                _rigid.useGravity = true;
             }
         }
     }
@@ -544,7 +547,8 @@ public class PlayerMovement : MonoBehaviour, IPathFollow
 
         gameObject.GetComponentInChildren<Renderer>().material.shader = GhostShader;
         gameObject.transform.FindChild("Squirrel").FindChild("Squirrel_A").FindChild("Squirrel_A").GetComponent<Renderer>().material.shader = GhostShader;
-        Physics.IgnoreLayerCollision(LayerMask.NameToLayer("Player"), LayerMask.NameToLayer("CollisionEnvironment"), true);
+        // Only this racer moves to the layer that passes through the CollisionEnvironment layer.
+        gameObject.layer = LayerMask.NameToLayer("PlayerGhost");
     }
     private void PlayerTimedSpeedMult(float multiplier, float time)
     {

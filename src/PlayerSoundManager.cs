@@ -62,10 +62,12 @@ public class PlayerSoundManager : MonoBehaviour
     void Update()
     {
         // Pitch and volume scale with forward speed over RunningSpeed; e.g. 30 over 20 raises both
-        // by half, and moving backward gives negative values.
+        // by half, and moving backward gives negative values. The volume follows only while
+        // running, so the fades on leaving and entering that state hold.
         float forwardSpeed = PM.GetForwardVelocity().z / PM.RunningSpeed;
         RunningSettings.source.pitch = _runningPitch * forwardSpeed;
-        RunningSettings.source.volume = _runningVolume * forwardSpeed;
+        if (PB.PlayerState == PlayerStates.Running)
+            RunningSettings.source.volume = _runningVolume * forwardSpeed;
     }
 
     private void ChangePlayerState(PlayerStates state)
@@ -142,8 +144,7 @@ public class PlayerSoundManager : MonoBehaviour
             yield return null;
             v -= Time.deltaTime / duration;
         }
-        // After fading out, the volume is set back to 1 rather than left at zero.
-        source.volume = 1f;
+        source.volume = 0f;
     }
     IEnumerator FadeIn(AudioSource source, float duration, float volume)
     {

@@ -579,7 +579,7 @@ public class PlayerUI : MonoBehaviour
         StopCoroutine("DisableInstructionText");
         _hudInstructions.text = text;
         HUD_Instruction.SetActive(true);
-        StartCoroutine(DisableInstructionText(duration));
+        StartCoroutine("DisableInstructionText", duration);
     }
 
     IEnumerator DisableInstructionText(float time)
@@ -702,7 +702,7 @@ public class PlayerUI : MonoBehaviour
     {
         LoadHighScores();
         MenuHighScores.SetActive(true);
-        EventSystem.current.SetSelectedGameObject(MenuInstructions.transform.FindChild("Button - Back").gameObject);
+        EventSystem.current.SetSelectedGameObject(MenuHighScores.transform.FindChild("Button - Back").gameObject);
 
         // Submenus open from either pause or the main menu. Only the caller is hidden, so
         // ButtonExitInstruction can bring the same one back.
@@ -735,7 +735,7 @@ public class PlayerUI : MonoBehaviour
     public void ButtonShowSettings()
     {
         MenuSettings.SetActive(true);
-        EventSystem.current.SetSelectedGameObject(MenuInstructions.transform.FindChild("Button - Back").gameObject);
+        EventSystem.current.SetSelectedGameObject(MenuSettings.transform.FindChild("Button - Back").gameObject);
 
         if (GM.GameState == GameStates.PauzeMenu)
         {
@@ -750,7 +750,7 @@ public class PlayerUI : MonoBehaviour
     public void ButtonShowCredits()
     {
         MenuCredits.SetActive(true);
-        EventSystem.current.SetSelectedGameObject(MenuInstructions.transform.FindChild("Button - Back").gameObject);
+        EventSystem.current.SetSelectedGameObject(MenuCredits.transform.FindChild("Button - Back").gameObject);
 
         if (GM.GameState == GameStates.PauzeMenu)
         {

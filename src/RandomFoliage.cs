@@ -37,8 +37,8 @@ public class RandomFoliage : MonoBehaviour
         // widened to 33.3 below.
         _treeAmountOfColumns = (int)(Size.x / TreeSquareSize);
         _treeAmountOfRows = (int)(Size.y / TreeSquareSize);
-        _bushAmountOfRows = (int)(Size.x / BushSquareSize);
-        _bushAmountOfColumns = (int)(Size.y / BushSquareSize);
+        _bushAmountOfColumns = (int)(Size.x / BushSquareSize);
+        _bushAmountOfRows = (int)(Size.y / BushSquareSize);
 
         _treeSquareSize.x = Size.x / _treeAmountOfColumns;
         _treeSquareSize.y = Size.y / _treeAmountOfRows;

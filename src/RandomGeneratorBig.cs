@@ -83,7 +83,8 @@ public class RandomGeneratorBig : MonoBehaviour {
 		int diff = progress + rand;
 		System.Collections.ArrayList temp = new System.Collections.ArrayList();
 
-        while (temp == null)
+        // The parts at diff; with none, diff is lowered by one, down to 0.
+        while (temp.Count == 0 && diff >= 0)
         {
             for (int i = 0; i < _arraySize; i++)
             {
@@ -91,13 +92,15 @@ public class RandomGeneratorBig : MonoBehaviour {
                 {
                     temp.Add(i);
                 }
-                else
-                {
-                    diff = diff - 1;
-                }
             }
+            diff = diff - 1;
         }
 
+		// With no part at or below the rolled difficulty it falls back to part 0.
+		if (temp.Count == 0)
+		{
+			return 0;
+		}
 		if (temp.Count == 1) 
 		{
 			return (int)temp[0];

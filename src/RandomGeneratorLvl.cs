@@ -65,12 +65,13 @@ public class RandomGeneratorLvl : MonoBehaviour
         if (!GM.IsPlaying())
             return;
 
+        // One generator for the step, so slots emptied together get their own picks.
+        System.Random rnd = new System.Random();
         for (int i = 0; i < _maxParts; i++)
         {
             if (_listParts[i] == null)
             {
                 // Replacement pieces are picked uniformly from every loaded part.
-                System.Random rnd = new System.Random();
                 int rand = rnd.Next(_arraySize);
                 AddPiece(rand, i);
             }

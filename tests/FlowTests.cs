@@ -225,6 +225,10 @@ public class FlowTests : GameTest
         Assert.InRange(lead.y, 13f, 17f);
         Assert.InRange(lead.z, 20f, 34f);
         Assert.InRange(lead.x, -4f, 4f);
+        // A lead over no ground keeps its height.
+        GM.Cam.follow.CameraLeading = new Vector3(60f, 15f, 30f);
+        Do("wait 0.5");
+        Assert.InRange(GM.Cam.camera.transform.position.y - Racer.transform.position.y, 13f, 17f);
 
         Do("press ToggleCamera", "wait 0.1");
         Assert.True(GM.Cam.free.IsEnabled);

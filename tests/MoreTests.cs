@@ -132,6 +132,8 @@ public class MoreTests : GameTest
         Playing("racer_slide", sound.SlidingAlongSettings);
         Do("wait 1.2");
         Playing("racer_slide", sound.SlidingAlongSettings);
+        // The running loop has faded out and stays silent while sliding.
+        Assert.Equal(0f, running.volume);
         Do("release 0Crouch", "wait 0.1");
         Assert.False(sound.SlidingAlongSettings.source.isPlaying);
 
@@ -187,6 +189,11 @@ public class MoreTests : GameTest
         Assert.Equal("saw_start", saw.clip.name);
         Assert.True(saw.isPlaying && !saw.loop);
         Assert.Empty(sweeps);
+        // Paused, the start clip has not ended: no loop and no sweep until it has played out.
+        Do("press PauzeGame", "wait 1.5");
+        Assert.Equal("saw_start", saw.clip.name);
+        Assert.Empty(sweeps);
+        Do("click Button - Continue");
         Wait(1.1f);
         Assert.Equal("saw_loop", saw.clip.name);
         Assert.True(saw.isPlaying && saw.loop);
@@ -238,6 +245,9 @@ public class MoreTests : GameTest
             parts[i].AddComponent<MoreMarker>();
             Child(parts[i], "StartPoint", new Vector3(0f, 0f, -5f));
             Child(parts[i], "EndPoint", new Vector3(3f, 0f, 20f + 10f * i), 15f);
+            PartScript part = parts[i].AddComponent<PartScript>();
+            part.Difficulty = 3 * i;
+            part.WayPoints = Child(parts[i], "WaypointSystem", Vector3.zero).gameObject.AddComponent<VisualWaypoints>();
         }
         GameObject builder = NewInactive("BigBuilder", new Vector3(500f, 0f, 0f));
         var big = builder.AddComponent<RandomGeneratorBig>();
@@ -247,6 +257,17 @@ public class MoreTests : GameTest
 
         StartGame();
         AssertChain(MoreMarker.Woken, new Vector3(500f, 0f, 0f));
+
+        // A destroyed piece's slot gets a new piece on the next physics step, by difficulty: from
+        // the roll (0 to 49) down, the part of 3 is met before the part of 0, but for rolls under 3.
+        for (int i = 1; i <= 5; i++)
+        {
+            Object.Destroy(MoreMarker.Woken[i].gameObject);
+            Wait(0.1f);
+        }
+        Assert.Equal(15, MoreMarker.Woken.Count);
+        Assert.Contains(MoreMarker.Woken.GetRange(10, 5), t => t.name == "BigPart1(Clone)");
+        AssertNoExceptions();
     }
 
     [Fact]
@@ -444,6 +465,14 @@ public class MoreTestsSeed2 : GameTest
         Assert.Same(first, manager.CurrentSection);
         GameObject next = Find("Next(Clone)");
         MoreTests.Near(new Vector3(0f, 0f, 100f), next.transform.position);
+        // A second racer entering it does not make it Current again and lay the next pieces twice.
+        GameObject second = new GameObject("Second") { tag = "Player" };
+        second.transform.position = first.transform.position + Vector3.up;
+        second.AddComponent<BoxCollider>();
+        second.AddComponent<Rigidbody>().useGravity = false;
+        Wait(0.1f);
+        Assert.Single(UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects(), o => o.name == "Next(Clone)");
+        Object.Destroy(second);
         Wait(2.2f);
         Assert.Same(next.GetComponent<LevelSection>(), manager.CurrentSection);
         Assert.True(first != null);
@@ -476,6 +505,16 @@ public class MoreTestsSeed2 : GameTest
         Wait(1f);
         Assert.False(trail.activeSelf);
         Assert.InRange(Speed, 18f, 22f);
+
+        // Slowed by a timed multiplier, the racer runs at its lower target and is not taken as stuck.
+        int stuck = 0;
+        StandardEvent onStuck = () => stuck++;
+        EventManager.AddEvent("PlayerStartStuck0", onStuck);
+        EventManager<float, float>.Invoke("PlayerTimedSpeedMult0", 0.4f, 1f);
+        Wait(0.9f);
+        Assert.Equal(0, stuck);
+        Assert.InRange(Speed, 6f, 10f);
+        EventManager.RemoveEvent("PlayerStartStuck0", onStuck);
         AssertNoExceptions();
     }
 
@@ -555,6 +594,19 @@ public class MoreTestsSeed3 : GameTest
         Assert.Null(Find("BorderOverlay"));
         EventManager.RemoveEvent("PlayerStartStuck0", Stuck);
         EventManager.RemoveEvent("PlayerEndGhost0", Ended);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void GhostMode_OnlyTheGhostRacerPassesThroughObstacles()
+    {
+        StartGame("Button - Start 2");
+        EventManager.AddEvent("PlayerStartStuck0", Stuck);
+        // Racer 1 turns ghost; racer 0 still meets the obstacle at z 155.
+        EventManager<float>.Invoke("GhostMode1", 10f);
+        Wait(6f);
+        Assert.Equal(1, _stuck);
+        EventManager.RemoveEvent("PlayerStartStuck0", Stuck);
         AssertNoExceptions();
     }
 }

@@ -89,6 +89,12 @@ public class PlayStraightStartTests : PlayTestBase
         Assert.InRange(Racer.movement.GetForwardVelocity().z, 2f, 8f);
         Do("axis 0Slow 0", "wait 1");
         Assert.True(Racer.movement.GetForwardVelocity().z > 15f);
+
+        // Past the ground's edge nothing is below: the racer is in the air and cannot jump.
+        Racer.transform.position += right * 30f;
+        Do("wait 0.1", "press 0Jump", "wait 0.05");
+        Assert.False(Racer.movement.IsGrounded);
+        Assert.NotEqual(PlayerStates.Jumping, State);
         AssertNoExceptions();
     }
 
@@ -101,6 +107,7 @@ public class PlayStraightStartTests : PlayTestBase
         Assert.True(Until(6f, () => stuck > 0));
         Assert.InRange(Racer.transform.position.z, 150f, 154.5f);
         Assert.True(Until(3f, () => Racer.transform.position.z > 157f && Racer.movement.GetForwardVelocity().z > 15f));
+        Assert.True(Body.useGravity);
         Assert.NotEqual(PlayerStates.Dead, State);
         AssertNoExceptions();
     }
@@ -146,6 +153,11 @@ public class PlayTrapStartTests : PlayTestBase
     [Fact]
     public void TrackIsLaidEndToEndFromTemplatesByDifficultyWithFoliageOnCopiesOnly()
     {
+        // Foliage areas deeper than wide: the bushes' cells are still laid out across and along.
+        foreach (RandomFoliage foliage in Find("LevelSections").GetComponentsInChildren<RandomFoliage>(true))
+        {
+            foliage.Size = new Vector2(40f, 100f);
+        }
         Do("wait 0.1");
         Transform templates = Find("LevelSections").transform;
         Transform exit = Find("Start(Clone)").transform.Find("EndPoint");
@@ -253,12 +265,15 @@ public class PlayPickupStartTests : PlayTestBase
         // A part takes two nuts, so the hit is not a kill (a kill raises no BossHit and no slow).
         BossPart middle = Part("Launcher_M");
         Do("axis 0AimVertical 1", "wait 1.9", "axis 0AimVertical 0", "press 0Fire", "wait 0.1");
+        GameObject nut = Find("Nut(Clone)");
         Assert.Equal("19", TextOf("Nuts 1"));
         Assert.Equal(new[] { 19 }, bullets);
         Assert.Equal(1, resets);
         Do("wait 1.5");
         Assert.Equal(10f, middle.PartHealth);
         Assert.True(Until(1.5f, () => middle.PartHealth < 10f));
+        // The damage comes as the nut, thrown up to the launcher, comes down to its height.
+        Assert.True(nut != null && Mathf.Abs(nut.transform.position.y - middle.transform.position.y) < 1f);
         Assert.Equal(5f, middle.PartHealth);
         Assert.True(Find("boss_hit") != null);
         Assert.Equal(BossSpeedStates.Slow, Boss.SpeedState);
@@ -349,6 +364,43 @@ public class PlayBossTests : PlayTestBase
         Assert.Equal(PlayerStates.Dead, State);
         Assert.Equal(0.02f, Racer.transform.localScale.y);
         Assert.True(Vector3.Distance(Racer.transform.position, GM.Boss.transform.position) < 8f);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void BossStandsOnRisingGroundAndGoesStraightOnPastItsPath()
+    {
+        StartGame();
+        Transform boss = GM.Boss.transform;
+        Assert.True(Until(6f, () => !GM.Boss.movement._splinePath.IsBeforeFirstSpline));
+        boss.position += Vector3.down * 2f;
+        Do("wait 0.1");
+        Assert.True(Mathf.Abs(boss.position.y) < 0.01f, "at " + boss.position);
+
+        // Past the last spline it runs on along that spline's direction, here +x.
+        Transform start = new GameObject("PathStart").transform, end = new GameObject("PathEnd").transform;
+        start.position = boss.position;
+        end.position = boss.position + new Vector3(50f, 0f, 0f);
+        start.forward = end.forward = boss.forward = Vector3.right;
+        GM.Boss.movement._splinePath = new SplineTween();
+        GM.Boss.movement.SetPathArray(new List<Spline> { new Spline(start, end, 16f) });
+        GM.Boss.movement._splinePath.NextSpline();
+        Vector3 from = boss.position;
+        Do("wait 0.5");
+        Vector3 moved = boss.position - from;
+        Assert.True(moved.x > 5f && Mathf.Abs(moved.z) < 0.1f, "moved " + moved);
+        AssertNoExceptions();
+    }
+
+    [Fact]
+    public void LaunchersFireNoDelayedShotOnceShootingHasStopped()
+    {
+        Boss.ShootingChance_Shooter = 0f;
+        StartGame();
+        Boss.ActionState = BossActionStates.Shoot;
+        Boss.ActionState = BossActionStates.None;
+        Do("wait 3");
+        Assert.Null(Find("BossObstacle(Clone)"));
         AssertNoExceptions();
     }
 

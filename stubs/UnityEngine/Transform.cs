@@ -5,6 +5,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum Space { World, Self }
+
     public class Transform : Component, IEnumerable
     {
         static int s_stamp;
@@ -234,6 +236,9 @@ namespace UnityEngine
 
         // Moves along the object's own axes, as Unity's default Space.Self.
         public void Translate(Vector3 translation) => position += TransformDirection(translation);
+
+        public void Translate(Vector3 translation, Space relativeTo) =>
+            position += relativeTo == Space.World ? translation : TransformDirection(translation);
 
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
 
