@@ -11,6 +11,7 @@ public class RandomGeneratorLvl : MonoBehaviour
     Transform _spawnPoint;
     int _arraySize;
     private GameManager GM;
+    private static System.Random _random = new System.Random();
 
     void Awake()
     {
@@ -65,14 +66,13 @@ public class RandomGeneratorLvl : MonoBehaviour
         if (!GM.IsPlaying())
             return;
 
-        // One generator for the step, so slots emptied together get their own picks.
-        System.Random rnd = new System.Random();
         for (int i = 0; i < _maxParts; i++)
         {
             if (_listParts[i] == null)
             {
-                // Replacement pieces are picked uniformly from every loaded part.
-                int rand = rnd.Next(_arraySize);
+                // Replacement pieces are picked uniformly from every loaded part, by one generator
+                // that lasts, so slots emptied together get their own picks.
+                int rand = _random.Next(_arraySize);
                 AddPiece(rand, i);
             }
         }
