@@ -28,8 +28,8 @@ public class Achievements : MonoBehaviour
 
                 if (instance == null)
                 {
-                    GameObject x = new GameObject {hideFlags = HideFlags.HideAndDontSave};
-                    instance = x.AddComponent<Achievements>();
+                    GameObject container = new GameObject {hideFlags = HideFlags.HideAndDontSave};
+                    instance = container.AddComponent<Achievements>();
                 }
             }
 

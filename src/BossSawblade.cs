@@ -17,10 +17,10 @@ public class BossSawblade : MonoBehaviour
 		// PlayerBehaviour, and the sound message is sent even if the player is already dead.
 		if (other.CompareTag("Player") && GM.Boss.behaviour.ActionState == BossActionStates.Sweep)
 		{
-			PlayerBehaviour bbb = other.GetComponent<PlayerBehaviour>();
-			if (bbb.PlayerState != PlayerStates.Dead)
+			PlayerBehaviour PB = other.GetComponent<PlayerBehaviour>();
+			if (PB.PlayerState != PlayerStates.Dead)
 			{
-				bbb.Kill(KillingMethods.SawBlade);
+				PB.Kill(KillingMethods.SawBlade);
 			}
             base.gameObject.SendMessage("PlaySound", SendMessageOptions.DontRequireReceiver);
         }

@@ -89,8 +89,8 @@ public class CameraFollowPlayer : MonoBehaviour, IPathFollow
 			// Negative once the camera is more than MinimumBossDistance from the boss. Then speed
 			// follows the first player's forward z velocity, slowed by 1.5 when farther than
 			// leading + 5 from the target.
-			float distanceToPlayer = MinimumBossDistance - distanceToBoss;
-			if (distanceToPlayer < 0f)
+			float bossDistanceMargin = MinimumBossDistance - distanceToBoss;
+			if (bossDistanceMargin < 0f)
 			{
 				if (GM.IsPlaying())
 				{
