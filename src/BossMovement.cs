@@ -151,7 +151,7 @@ public class BossMovement : MonoBehaviour, IPathFollow
 		if (_transf.position.y - groundPosition1.y > 1)
 		{
 			_frontVerticalVelocity += Physics.gravity.y * Time.deltaTime;
-			lerpedPos.y = base.transform.position.y + _frontVerticalVelocity * Time.deltaTime;
+			lerpedPos.y = _transf.position.y + _frontVerticalVelocity * Time.deltaTime;
 		}
 		else
 		{

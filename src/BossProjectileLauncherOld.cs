@@ -39,7 +39,7 @@ public class BossProjectileLauncherOld : MonoBehaviour
 	
 	void ShootObstacle()
 	{
-		GameObject newObs = (GameObject)Instantiate(Obstacles[0]);
+		GameObject newObs = Instantiate(Obstacles[0]);
         newObs.transform.position = LaunchPoint.transform.position;
         newObs.transform.rotation = LaunchPoint.transform.rotation;
         // Adds the parent's measured velocity so the projectile starts out moving with the boss

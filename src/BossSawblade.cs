@@ -22,7 +22,7 @@ public class BossSawblade : MonoBehaviour
 			{
 				PB.Kill(KillingMethods.SawBlade);
 			}
-            base.gameObject.SendMessage("PlaySound", SendMessageOptions.DontRequireReceiver);
+            gameObject.SendMessage("PlaySound", SendMessageOptions.DontRequireReceiver);
         }
 	}
 

@@ -41,7 +41,7 @@ public class RandomGeneratorBig : MonoBehaviour {
 
     void AddStart()
 	{
-		GameObject newPart = (GameObject)Instantiate(StartPiece);
+		GameObject newPart = Instantiate(StartPiece);
         // The start piece always takes slot 0.
         newPart.SetActive(true);		_listParts[0] = newPart;
 		newPart.transform.position = _spawnPoint.position;
@@ -51,7 +51,7 @@ public class RandomGeneratorBig : MonoBehaviour {
 	
 	void AddPiece(int partNumber, int position)
 	{
-		GameObject newPart = (GameObject)Instantiate(Parts[partNumber]);
+		GameObject newPart = Instantiate(Parts[partNumber]);
         newPart.SetActive(true);
         _listParts[position] = newPart;
         newPart.transform.rotation = Quaternion.LookRotation(_spawnPoint.forward);

@@ -40,7 +40,7 @@ public class RandomGeneratorLvl : MonoBehaviour
 
     void AddStart()
     {
-        GameObject newPart = (GameObject)Instantiate(StartPiece);
+        GameObject newPart = Instantiate(StartPiece);
         // The start piece always takes slot 0.
         newPart.SetActive(true); _listParts[0] = newPart;
         newPart.transform.position = _spawnPoint.position;
@@ -50,7 +50,7 @@ public class RandomGeneratorLvl : MonoBehaviour
 
     void AddPiece(int partNumber, int position)
     {
-        GameObject newPart = (GameObject)Instantiate((GameObject)Parts[partNumber]);
+        GameObject newPart = Instantiate((GameObject)Parts[partNumber]);
         newPart.SetActive(true);
         _listParts[position] = newPart;
         newPart.transform.rotation = Quaternion.LookRotation(_spawnPoint.forward);
